@@ -1,0 +1,187 @@
+using System;
+using System.Drawing;
+
+namespace DocumentCapture {
+    /// <summary>
+    /// Draws at physical size scaled by the zoom factor.
+    /// </summary>
+    class ActualSizeZoom : IPageZoom {
+        public const double ZoomEpsilon = 0.0001;
+        
+        double pageZoom = 1.0;
+        public double PageZoom {
+            get {
+                return this.pageZoom;
+            }
+            set {
+                // Zoom is clamped to between 0.001 and 32.
+                this.pageZoom = Math.Max(0.001, Math.Min(32.0, value));
+            }
+        }
+
+        public ActualSizeZoom(double pageZoomRate)
+        {
+            this.PageZoom = pageZoomRate;
+        }
+
+        public ActualSizeZoom()
+        {
+            this.PageZoom = 1.0;
+        }
+
+        public double GetZoomRatio(ImageInfo screenInfo, ImageInfo imageInfo, PageViewStyle pageViewStyle)
+        {
+            return PageZoom;
+        }
+
+        public System.Drawing.Size CalcDrawSize(ImageInfo screenInfo, ImageInfo imageInfo, PageViewStyle pageViewStyle)
+        {
+            // Without a valid image dpi the pixel size is used unchanged.
+            if (imageInfo.DpiX <= 0 || imageInfo.DpiY <= 0) return imageInfo.Size;
+
+            // 1200 px at 300 dpi on a 96 dpi screen at zoom 1 draws 384 px wide.
+            float width = (float)((((float)screenInfo.DpiX) * imageInfo.Size.Width) * PageZoom / imageInfo.DpiX);
+            float height = (float)((((float)screenInfo.DpiY) * imageInfo.Size.Height) * PageZoom / imageInfo.DpiY);
+            return new System.Drawing.Size((int)width, (int)height);
+        }
+    }
+
+    class PageFitZoom : IPageZoom {
+        /// <summary>
+        /// Ratio is the fitted width over the width at actual size.
+        /// </summary>
+        public double GetZoomRatio(ImageInfo screenInfo, ImageInfo imageInfo, PageViewStyle pageViewStyle)
+        {
+            double width1 = (((float)screenInfo.DpiX) * imageInfo.Size.Width / imageInfo.DpiX);
+            double height1 = (((float)screenInfo.DpiY) * imageInfo.Size.Height / imageInfo.DpiY);
+            
+            System.Drawing.Size s = CalcDrawSize(screenInfo, imageInfo, pageViewStyle);
+
+            return s.Width / width1;
+        }
+
+        /// <summary>
+        /// Fits the whole page inside one cell of the layout, keeping its aspect ratio.
+        /// </summary>
+        public System.Drawing.Size CalcDrawSize(ImageInfo screenInfo, ImageInfo imageInfo, PageViewStyle pageViewStyle)
+        {
+            System.Drawing.Size size1 = screenInfo.Size;
+            System.Drawing.Size size2 = imageInfo.Size;
+            
+            size1.Width = Math.Max(1, size1.Width - PagePresentationManager.PageItemMargin * 2);
+            size1.Height = Math.Max(1, size1.Height - PagePresentationManager.PageItemMargin * 2);
+            switch (pageViewStyle)
+            {
+                case PageViewStyle.TwoUp:
+                case PageViewStyle.TwoUpContinuous:
+                case PageViewStyle.FourUp:
+                    // Two columns split the width after removing the centre gap.
+                    size1.Width = (size1.Width - PagePresentationManager.PageCenterMargin) / 2;
+                    break;
+            }
+            
+            if (pageViewStyle == PageViewStyle.VerticalTwoUp || pageViewStyle == PageViewStyle.FourUp)
+            {
+                // Two rows split the height the same way.
+                size1.Height = (size1.Height - PagePresentationManager.PageCenterMargin) / 2;
+            }
+
+            double fkView = ((double)(size1.Height)) / ((double)(size1.Width));
+            double fkPage = ((double)(size2.Height)) / ((double)(size2.Width));
+            
+            if (fkView > fkPage)//表示画面のほうがタテ長なら、横幅いっぱいのサイズ
+            {
+                // Page 1000x2000 in a 400x1000 cell: height 800, width 400.
+                int wid = size2.Height * size1.Width / size2.Width;
+                return new System.Drawing.Size(size1.Width, wid);
+            }
+            //else 表示画面のほうがヨコ長なら、縦幅いっぱいのサイズ
+            int hei = size2.Width * size1.Height / size2.Height;
+            return new System.Drawing.Size(hei, size1.Height);//結果的にイメージの短辺を切り捨てたサイズ
+        }
+    }
+
+    /// <summary>
+    /// Fills the cell height, so the width may overflow the view.
+    /// </summary>
+    class HeightFitZoom : IPageZoom
+    {
+        public double GetZoomRatio(ImageInfo screenInfo, ImageInfo imageInfo, PageViewStyle pageViewStyle)
+        {
+            double width1 = (((float)screenInfo.DpiX) * imageInfo.Size.Width / imageInfo.DpiX);
+            double height1 = (((float)screenInfo.DpiY) * imageInfo.Size.Height / imageInfo.DpiY);
+
+            System.Drawing.Size s = CalcDrawSize(screenInfo, imageInfo, pageViewStyle);
+
+            return s.Width / width1;
+        }
+
+        public System.Drawing.Size CalcDrawSize(ImageInfo screenInfo, ImageInfo imageInfo, PageViewStyle pageViewStyle)
+        {
+            System.Drawing.Size size1 = screenInfo.Size;
+            System.Drawing.Size size2 = imageInfo.Size;
+
+
+            if (pageViewStyle == PageViewStyle.VerticalTwoUp || pageViewStyle == PageViewStyle.FourUp)
+            {
+                // With two rows, each page gets half the height left after margins and centre gap.
+                int wid2 = size2.Width * ((size1.Height - PagePresentationManager.PageItemMargin * 2 - PagePresentationManager.PageCenterMargin) / 2) / size2.Height;
+                return new System.Drawing.Size(wid2, (size1.Height - PagePresentationManager.PageItemMargin * 2 - PagePresentationManager.PageCenterMargin) / 2);
+            }
+
+            int wid = size2.Width * (size1.Height - PagePresentationManager.PageItemMargin * 2) / size2.Height;
+
+            return new System.Drawing.Size(wid, size1.Height - PagePresentationManager.PageItemMargin * 2);//結果的にイメージの短辺を切り捨てたサイズ
+        }
+    }
+
+    /// <summary>
+    /// Fills the cell width; the height may exceed the view.
+    /// </summary>
+    class WidthFitZoom : IPageZoom
+    {
+        public double GetZoomRatio(ImageInfo screenInfo, ImageInfo imageInfo, PageViewStyle pageViewStyle)
+        {
+            double width1 = (((float)screenInfo.DpiX) * imageInfo.Size.Width / imageInfo.DpiX);
+            double height1 = (((float)screenInfo.DpiY) * imageInfo.Size.Height / imageInfo.DpiY);
+
+            System.Drawing.Size s = CalcDrawSize(screenInfo, imageInfo, pageViewStyle);
+
+            return s.Width / width1;
+        }
+
+        public System.Drawing.Size CalcDrawSize(ImageInfo screenInfo, ImageInfo imageInfo, PageViewStyle pageViewStyle)
+        {
+            System.Drawing.Size size1 = screenInfo.Size;
+            System.Drawing.Size size2 = imageInfo.Size;
+
+            switch (pageViewStyle)
+            {
+                case PageViewStyle.SinglePage:
+                case PageViewStyle.SinglePageContinuous:
+                case PageViewStyle.VerticalTwoUp:
+                    {
+                        // Single-column layouts also subtract the centre gap from the width.
+                        int hei = size2.Height * (size1.Width - (PagePresentationManager.PageItemMargin * 2) - PagePresentationManager.PageCenterMargin) / size2.Width;
+                        return new System.Drawing.Size(size1.Width - PagePresentationManager.PageCenterMargin - PagePresentationManager.PageItemMargin*2, hei);
+                    }
+            }
+
+            switch (pageViewStyle)
+            {
+                case PageViewStyle.TwoUp:
+                case PageViewStyle.TwoUpContinuous:
+                case PageViewStyle.FourUp:
+                    {
+                        // 1000 px view: (1000 - 6 - 32) / 2 = 481 px per page.
+                        int hei = size2.Height * (size1.Width - PagePresentationManager.PageCenterMargin - PagePresentationManager.PageItemMargin * 2) / 2 / size2.Width;
+                        return new System.Drawing.Size((size1.Width - PagePresentationManager.PageCenterMargin - PagePresentationManager.PageItemMargin * 2) / 2, hei);
+                    }
+            }
+
+            // Layouts not listed get an empty size.
+            return System.Drawing.Size.Empty;
+
+        }
+    }
+}
