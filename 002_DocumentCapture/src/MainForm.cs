@@ -251,7 +251,7 @@ namespace DocumentCapture
 			IActionRunnerUI actionRunnerUI = am.CreateRunnerForm();
 			try
 			{
-				if (targetAction != null)
+				if (targetAction != null && actionRunnerUI != null)
 				{
 					try
 					{
@@ -480,7 +480,7 @@ namespace DocumentCapture
 					{
 						break;
 					}
-					is1PdfFile |= (String.Compare(Path.GetExtension(completionResult.ErrorFiles[0]), ".PDF", StringComparison.OrdinalIgnoreCase) == 0);
+					is1PdfFile |= (String.Compare(Path.GetExtension(file), ".PDF", StringComparison.OrdinalIgnoreCase) == 0);
 
 					filename += Environment.NewLine + Path.GetFileName(file);
 					index++;
@@ -1004,9 +1004,29 @@ namespace DocumentCapture
 					}
 				}
 				// 取得したデータの処理
-				UnsafeNativeMethods.SetForegroundWindow(this.Handle);
+				this.BringToForeground();
 				this.ProcessScanData(shouldClearData, operation, fileList.ToArray());
+				this.BringToForeground();
+			}
+		}
+
+		/// <summary>
+		/// Brings this window to the front with user32 SetForegroundWindow; where user32 is missing (Mono),
+		/// Activate does it instead.
+		/// </summary>
+		private void BringToForeground()
+		{
+			try
+			{
 				UnsafeNativeMethods.SetForegroundWindow(this.Handle);
+			}
+			catch (EntryPointNotFoundException)
+			{
+				this.Activate();
+			}
+			catch (DllNotFoundException)
+			{
+				this.Activate();
 			}
 		}
 

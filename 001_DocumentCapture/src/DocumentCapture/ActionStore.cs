@@ -261,6 +261,12 @@ namespace DocumentCapture {
                 private string targetFolder;
 
                 private void OpenFolderWithExplorer() {
+                    // Mono's shell does not open folders, so there the desktop's opener does.
+                    if (Environment.OSVersion.Platform == PlatformID.Unix) {
+                        using (System.Diagnostics.Process.Start("xdg-open", "\"" + targetFolder + "\"")) {
+                        }
+                        return;
+                    }
                     using (System.Diagnostics.Process.Start("\"" + targetFolder + "\"")) {
                     }
                 }

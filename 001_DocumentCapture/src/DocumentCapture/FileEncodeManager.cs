@@ -233,8 +233,8 @@ namespace DocumentCapture {
 
         private static bool IsBlankImageFile(IImageReader reader) {
             // Only keyword slot 00 is checked for file barcode and OCR text.
-            if (reader.GetProperty("File.Barcode." + 0.ToString("D2", CultureInfo.InvariantCulture) + ".Text") != null
-              || reader.GetProperty("File.OCR." + 0.ToString("D2", CultureInfo.InvariantCulture) + ".Text") != null
+            if (reader.GetProperty("File.Barcode" + 0.ToString("D2", CultureInfo.InvariantCulture) + ".Text") != null
+              || reader.GetProperty("File.OCR" + 0.ToString("D2", CultureInfo.InvariantCulture) + ".Text") != null
               || reader.GetProperty("Folder.Barcode.Text") != null
               || reader.GetProperty("Folder.OCR.Text") != null) {
                 return true;
@@ -573,8 +573,10 @@ namespace DocumentCapture {
             private int GetActualPageIndex(int pageIndex) {
                 int skippedCount = 0;
                 // 対象ページより以前のskipped部分を取得する
+                // The keys come in ascending order, so each skipped page at or before the position
+                // reached so far moves that position on by one.
                 foreach (int skippedIndex in skippedPageDict.Keys) {
-                    if (skippedIndex <= pageIndex) {
+                    if (skippedIndex <= pageIndex + skippedCount) {
                         skippedCount++;
                     }
                 }

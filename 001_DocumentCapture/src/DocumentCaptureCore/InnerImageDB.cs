@@ -43,6 +43,11 @@ namespace DocumentCaptureCore
             return new DocumentCapture.BitmapReader(this, i);
         }
 
+        public IImageReader CreateImageReader(int imageIndex)
+        {
+            return GetImageReader(imageIndex);
+        }
+
         public InnerImageDB(List<string> files)
         {
             this.files = files;

@@ -158,8 +158,8 @@ namespace DocumentCaptureCore
             {
                 // Registering a second channel with the same name throws, and this method then
                 // returns false.
-                servChannel = new IpcServerChannel(JobChannel.ChennelName + "_" + portName);
-                ChannelServices.RegisterChannel(servChannel, true);
+                servChannel = new IpcServerChannel("ipc server", JobChannel.ChennelName + "_" + portName); // .NET's default name; Mono's default "unix" clashes with the client channel
+                ChannelServices.RegisterChannel(servChannel, Type.GetType("Mono.Runtime") == null); // Mono: true throws "not securable"
 
                 //ネットワーク越しではなくプロセス内にオブジェクトを配置します
                 RemotingConfiguration.RegisterWellKnownServiceType(
@@ -191,8 +191,8 @@ namespace DocumentCaptureCore
             {
                 if (appRootServer == null)
                 {
-                    appRootServer = new IpcServerChannel(JobChannel.ChennelName + "_" + portName);
-                    ChannelServices.RegisterChannel(appRootServer, true);
+                    appRootServer = new IpcServerChannel("ipc server", JobChannel.ChennelName + "_" + portName); // .NET's default name; Mono's default "unix" clashes with the client channel
+                    ChannelServices.RegisterChannel(appRootServer, Type.GetType("Mono.Runtime") == null); // Mono: true throws "not securable"
 
                     //ネットワーク越しではなくプロセス内にオブジェクトを配置します
                     RemotingConfiguration.RegisterWellKnownServiceType(
@@ -276,7 +276,7 @@ namespace DocumentCaptureCore
                 // A new client channel is registered on each call. Dispose unregisters only the
                 // last one.
                 clientChannel = new IpcClientChannel();
-                ChannelServices.RegisterChannel(clientChannel, true);
+                ChannelServices.RegisterChannel(clientChannel, Type.GetType("Mono.Runtime") == null); // Mono: true throws "not securable"
                 WellKnownClientTypeEntry entry = RemotingConfiguration.IsWellKnownClientType(typeof(JobChannel));
                 // The client type is registered once per AppDomain. After that, a different
                 // portName does not change the URL that new JobChannel() connects to.

@@ -96,7 +96,8 @@ namespace DocumentCaptureCore
             BlankPageDetectionLevel blankPageSkip = UpdateScannerBlankPageSkip(projectInfo);
 
             // The temporary file name is not passed on; the project's own DeleteProjectFile in the
-            // finally block is what cleans up after the scan, even when DoScan throws.
+            // finally block is what cleans up after the scan, even when DoScan throws. It refuses
+            // predefined projects, so their temporary copy stays.
             string projectPath = Path.GetTempFileName();
             projectInfo.Save(projectPath);
             try
@@ -112,7 +113,10 @@ namespace DocumentCaptureCore
             }
             finally
             {
-                projectInfo.DeleteProjectFile();
+                if (!projectInfo.Predefined)
+                {
+                    projectInfo.DeleteProjectFile();
+                }
             }
             // A busy scanner is reported before the empty check, so callers can tell it apart from
             // a scan that returned no pages.
@@ -293,11 +297,11 @@ namespace DocumentCaptureCore
             for (i = 0; i < saveSetting.JobSeparationSettings.FilterCount; i++)
             {
                 // Document Capture Pro supported blank page detection and job separation
-                if (saveSetting.JobSeparationSettings.GetItem(i) is BarcodeCharacterNamingItem)
+                if (saveSetting.JobSeparationSettings.GetItem(i) is BarcodeFilterSetting)
                 {
                     return true;
                 }
-                if (saveSetting.JobSeparationSettings.GetItem(i) is OcrCharacterNamingItem)
+                if (saveSetting.JobSeparationSettings.GetItem(i) is OcrFilterSetting)
                 {
                     return true;
                 }

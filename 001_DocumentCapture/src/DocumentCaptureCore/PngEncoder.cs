@@ -95,6 +95,11 @@ namespace DocumentCaptureCore
                     {
                         break;
                     }
+                    // An empty name means the page is not saved.
+                    if (name.Length == 0)
+                    {
+                        continue;
+                    }
                     IImageReader reader = files[i];
                     name = name + ".png";
                     using (IImageWriter writer = writerFactory.CreateFileWriter(name, reader.Width, reader.Height, reader.PixelFormat, reader.HorizontalResolution, reader.VerticalResolution, reader.Palette))

@@ -14,6 +14,8 @@ namespace Mivolix.Action.Print
     using System.Xml.Serialization;
     using Mivolix.IO.Imaging;
     using PrintAction.Properties;
+    // Without this alias the enum System.Drawing.Printing.PrintAction hides the PrintAction namespace.
+    using PrintAction = global::PrintAction;
 
     /// <summary>
     /// Print印刷アクションクラス
@@ -382,20 +384,36 @@ namespace Mivolix.Action.Print
                     // this method frees it.
                     if (deviceRawData != IntPtr.Zero)
                     {
-                        // ハンドルをロック
-                        IntPtr ptr = UnsafeNativeMethods.GlobalLock(deviceRawData);
+                        // Mono has no kernel32 GlobalLock and no SetHdevmode; there the printer's
+                        // defaults are used instead of the saved settings.
+                        try
+                        {
+                            // ハンドルをロック
+                            IntPtr ptr = UnsafeNativeMethods.GlobalLock(deviceRawData);
 
-                        // 保存された値をポインタに格納
-                        System.Runtime.InteropServices.Marshal.Copy(this.DeviceRawData, 0, ptr, this.DeviceRawData.Length);
+                            // 保存された値をポインタに格納
+                            System.Runtime.InteropServices.Marshal.Copy(this.DeviceRawData, 0, ptr, this.DeviceRawData.Length);
 
-                        // ハンドルをロック解除
-                        UnsafeNativeMethods.GlobalUnlock(deviceRawData);
+                            // ハンドルをロック解除
+                            UnsafeNativeMethods.GlobalUnlock(deviceRawData);
 
-                        // 格納された値をモデルにセット
-                        printDocument.PrinterSettings.SetHdevmode(deviceRawData);
-
-                        // ハンドルを解放
-                        System.Runtime.InteropServices.Marshal.FreeHGlobal(deviceRawData);
+                            // 格納された値をモデルにセット
+                            printDocument.PrinterSettings.SetHdevmode(deviceRawData);
+                        }
+                        catch (DllNotFoundException)
+                        {
+                        }
+                        catch (EntryPointNotFoundException)
+                        {
+                        }
+                        catch (NotImplementedException)
+                        {
+                        }
+                        finally
+                        {
+                            // ハンドルを解放
+                            System.Runtime.InteropServices.Marshal.FreeHGlobal(deviceRawData);
+                        }
                     }
                 }
 
@@ -677,6 +695,23 @@ namespace Mivolix.Action.Print
         }
 
         /// <summary>
+        /// The printable area, in pixels while PageUnit is Pixel. Mono's printer Graphics has an
+        /// empty VisibleClipBounds; there the paper size (1/100 inch) is converted by the dpi.
+        /// </summary>
+        private RectangleF GetVisibleClipBounds(Graphics g)
+        {
+            if (!g.VisibleClipBounds.IsEmpty)
+            {
+                return g.VisibleClipBounds;
+            }
+
+            PageSettings page = this.printDocument.DefaultPageSettings;
+            float paperW = page.Landscape ? page.PaperSize.Height : page.PaperSize.Width;
+            float paperH = page.Landscape ? page.PaperSize.Width : page.PaperSize.Height;
+            return new RectangleF(0, 0, paperW * g.DpiX / 100, paperH * g.DpiY / 100);
+        }
+
+        /// <summary>
         /// 画像に対して、最大の拡大倍率を取得
         /// </summary>
         /// <param name="g">画像描画オブジェクト</param>
@@ -689,8 +724,8 @@ namespace Mivolix.Action.Print
 
             GraphicsUnit unit = g.PageUnit;             // 単位を記憶
             g.PageUnit = GraphicsUnit.Pixel;            // 単位をpixelに変更
-            float pageWidth = g.VisibleClipBounds.Width;
-            float pageHeight = g.VisibleClipBounds.Height;
+            float pageWidth = this.GetVisibleClipBounds(g).Width;
+            float pageHeight = this.GetVisibleClipBounds(g).Height;
 
             float imgWidth = g.DpiX * bmp.Width / bmp.HorizontalResolution;
             float imgHeight = g.DpiY * bmp.Height / bmp.VerticalResolution;
@@ -730,8 +765,8 @@ namespace Mivolix.Action.Print
 
             GraphicsUnit unit = g.PageUnit;         // 単位を記憶
             g.PageUnit = GraphicsUnit.Pixel;        // 単位をpixelに変更
-            float pageWidth = g.VisibleClipBounds.Width;
-            float pageHeight = g.VisibleClipBounds.Height;
+            float pageWidth = this.GetVisibleClipBounds(g).Width;
+            float pageHeight = this.GetVisibleClipBounds(g).Height;
 
             float imgWidth = g.DpiX * bmp.Width / bmp.HorizontalResolution;
             float imgHeight = g.DpiY * bmp.Height / bmp.VerticalResolution;
