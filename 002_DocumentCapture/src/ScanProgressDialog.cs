@@ -65,6 +65,7 @@ namespace DocumentCapture
                 List<string> ret =
                     DocumentCaptureCore.DeviceRunner.DoScan(hWnd, projectManager.Device.DriverInfo.Name, settingFile, false, false, false, out result);
 
+                File.Delete(settingFile);
                 this.Activate();
                 this.resultFiles = ret;
                 this.DialogResult = DialogResult.OK;

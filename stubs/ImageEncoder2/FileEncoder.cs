@@ -1,5 +1,6 @@
 namespace Mivolix.Imaging.IO
 {
+    using System;
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Drawing;
@@ -70,9 +71,10 @@ namespace Mivolix.Imaging.IO
                 }
                 else
                 {
-                    SaveMultiTiff(file);
+                    SaveTiff(file, 0, pages.Count);
                 }
                 store.AddFileName(file);
+                OnProgressChanged(pages.Count - 1, file);
                 return;
             }
 
@@ -84,16 +86,13 @@ namespace Mivolix.Imaging.IO
                     continue;
                 }
                 string file = name + GetExtension();
-                using (Bitmap page = pages[i].CreateBitmap())
+                if (type == FileType.TIFF)
                 {
-                    if (type == FileType.JPEG)
-                    {
-                        page.Save(file, GetJpegCodec(), GetJpegParameters());
-                    }
-                    else
-                    {
-                        page.Save(file, type == FileType.BMP ? ImageFormat.Bmp : ImageFormat.Tiff);
-                    }
+                    SaveTiff(file, i, i + 1);
+                }
+                else
+                {
+                    SaveImage(file, pages[i]);
                 }
                 store.AddFileName(file);
                 OnProgressChanged(i, file);
@@ -143,6 +142,43 @@ namespace Mivolix.Imaging.IO
         }
 
         /// <summary>
+        /// A JPEG or BMP file with the page's resolution, which GDI+ under Mono does not write into them.
+        /// </summary>
+        private void SaveImage(string file, IImageReader reader)
+        {
+            byte[] data;
+            using (Bitmap page = reader.CreateBitmap())
+            using (MemoryStream stream = new MemoryStream())
+            {
+                if (type == FileType.JPEG)
+                {
+                    page.Save(stream, GetJpegCodec(), GetJpegParameters());
+                }
+                else
+                {
+                    page.Save(stream, ImageFormat.Bmp);
+                }
+                data = stream.ToArray();
+            }
+            if (type == FileType.JPEG)
+            {
+                // The JFIF header: units 1 (dots per inch), then the X and Y densities, big-endian.
+                data[13] = 1;
+                data[14] = (byte)(reader.HorizontalResolution >> 8);
+                data[15] = (byte)reader.HorizontalResolution;
+                data[16] = (byte)(reader.VerticalResolution >> 8);
+                data[17] = (byte)reader.VerticalResolution;
+            }
+            else
+            {
+                // The BITMAPINFOHEADER: biXPelsPerMeter and biYPelsPerMeter, little-endian.
+                BitConverter.GetBytes((int)Math.Round(reader.HorizontalResolution / 0.0254)).CopyTo(data, 38);
+                BitConverter.GetBytes((int)Math.Round(reader.VerticalResolution / 0.0254)).CopyTo(data, 42);
+            }
+            File.WriteAllBytes(file, data);
+        }
+
+        /// <summary>
         /// One PDF page per image, as large as the image at its resolution.
         /// </summary>
         private void SavePdf(string file)
@@ -157,28 +193,28 @@ namespace Mivolix.Imaging.IO
                         page.Save(jpeg, GetJpegCodec(), GetJpegParameters());
                         jpeg.Position = 0;
                         PdfPage pdfPage = document.AddPage();
-                        pdfPage.Width = XUnit.FromInch(page.Width / page.HorizontalResolution);
-                        pdfPage.Height = XUnit.FromInch(page.Height / page.VerticalResolution);
+                        pdfPage.Width = XUnit.FromInch((double)page.Width / pages[i].HorizontalResolution);
+                        pdfPage.Height = XUnit.FromInch((double)page.Height / pages[i].VerticalResolution);
                         using (XImage image = XImage.FromStream(jpeg))
                         using (XGraphics graphics = XGraphics.FromPdfPage(pdfPage))
                         {
                             graphics.DrawImage(image, 0, 0, pdfPage.Width.Point, pdfPage.Height.Point);
                         }
                     }
-                    OnProgressChanged(i, file);
                 }
                 document.Save(file);
             }
         }
 
         /// <summary>
-        /// One TIFF page (24-bit RGB, LZW) per image, with its resolution.
+        /// Pages <paramref name="first"/> to <paramref name="end"/> - 1 in one TIFF file, one TIFF page (24-bit RGB,
+        /// LZW) each, with their resolution.
         /// </summary>
-        private void SaveMultiTiff(string file)
+        private void SaveTiff(string file, int first, int end)
         {
             using (Tiff tiff = Tiff.Open(file, "w"))
             {
-                for (int i = 0; i < pages.Count && !cancelRequested; i++)
+                for (int i = first; i < end && !cancelRequested; i++)
                 {
                     using (Bitmap page = pages[i].CreateBitmap())
                     {
@@ -190,11 +226,11 @@ namespace Mivolix.Imaging.IO
                         tiff.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
                         tiff.SetField(TiffTag.COMPRESSION, Compression.LZW);
                         tiff.SetField(TiffTag.ROWSPERSTRIP, tiff.DefaultStripSize(0));
-                        tiff.SetField(TiffTag.XRESOLUTION, (double)page.HorizontalResolution);
-                        tiff.SetField(TiffTag.YRESOLUTION, (double)page.VerticalResolution);
+                        tiff.SetField(TiffTag.XRESOLUTION, (double)pages[i].HorizontalResolution);
+                        tiff.SetField(TiffTag.YRESOLUTION, (double)pages[i].VerticalResolution);
                         tiff.SetField(TiffTag.RESOLUTIONUNIT, ResUnit.INCH);
                         tiff.SetField(TiffTag.SUBFILETYPE, BitMiracle.LibTiff.Classic.FileType.PAGE);
-                        tiff.SetField(TiffTag.PAGENUMBER, i, pages.Count);
+                        tiff.SetField(TiffTag.PAGENUMBER, i - first, end - first);
 
                         BitmapData data = page.LockBits(new Rectangle(0, 0, page.Width, page.Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
                         try
@@ -219,7 +255,6 @@ namespace Mivolix.Imaging.IO
                         }
                         tiff.WriteDirectory();
                     }
-                    OnProgressChanged(i, file);
                 }
             }
         }

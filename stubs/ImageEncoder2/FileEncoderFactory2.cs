@@ -1,10 +1,11 @@
 // A small working replacement of the maker's codec module ImageEncoder2.dll, which is not rebuilt.
 // FileEncoderFactory2 makes the encoders FileEncodeManager loads by name:
-//   JPEG, BMP, TIFF   one file per page, written with System.Drawing (GDI+).
-//   MultiTIFF         all pages added to one encoder in one file, written with BitMiracle.LibTiff.NET 2.4.660
-//                     (libgdiplus has no multi-frame SaveAdd).
-//   PDF               all pages added to one encoder in one file, each page a JPEG image sized by its resolution,
-//                     written with PDFsharp 6.2.4.
+//   JPEG, BMP         one file per page, written with System.Drawing (GDI+).
+//   TIFF, MultiTIFF   one file per page, or all pages added to one encoder in one file: 24-bit RGB, LZW, written
+//                     with BitMiracle.LibTiff.NET 2.4.660 (libgdiplus has no multi-frame SaveAdd).
+//   PDF               all pages added to one encoder in one file, each page a JPEG image, written with PDFsharp 6.2.4.
+// Every file keeps the pages' resolution (IImageReader.HorizontalResolution/VerticalResolution), and a PDF page is
+// as large as its image at that resolution.
 // FileEncodeManager gives each output file an encoder of its own, so a one-page format names page i
 // generator.CreateFileName(i) and a multi-page format names its file CreateFileName(0); the format's extension is
 // added, and "" skips the page or file. The only format setting is JPEG's "Quality" (1-100, default 85); PDF pages

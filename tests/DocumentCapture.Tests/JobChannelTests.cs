@@ -43,11 +43,12 @@ namespace DocumentCapture.Tests
                 }
                 finally
                 {
-                    if (!server.HasExited)
+                    // Enter ends the server, which then unregisters its channel (and its socket).
+                    server.StandardInput.Close();
+                    if (!server.WaitForExit(5000))
                     {
                         server.Kill();
                     }
-                    server.WaitForExit(5000);
                 }
             }
         }
