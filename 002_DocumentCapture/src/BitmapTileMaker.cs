@@ -10,7 +10,8 @@ namespace DocumentCapture
 {
     /// <summary>
     /// Cuts a page into 1024 x 1024 tiles (smaller at the right and bottom edges), each saved as a
-    /// temporary PNG. The caller deletes the files.
+    /// temporary BMP, which is quicker to write and read back than PNG. The caller deletes the
+    /// files.
     /// </summary>
     internal static class BitmapTileMaker
     {
@@ -55,8 +56,8 @@ namespace DocumentCapture
                     {
                         bitmaps[column].UnlockBits(data[column]);
                         data[column] = null;
-                        string file = ProjectUtility.GetTempFileName(".png");
-                        bitmaps[column].Save(file, ImageFormat.Png);
+                        string file = ProjectUtility.GetTempFileName(".bmp");
+                        bitmaps[column].Save(file, ImageFormat.Bmp);
                         tiles.Add(row * columns + column, file);
                     }
                 }

@@ -64,16 +64,16 @@ namespace DocumentCapture
             }
 
             /// <summary>
-            /// The thumbnail is only let go, not disposed: the UI thread may be drawing it.
+            /// Thumbnails are never disposed here, only let go with their page: the UI thread may
+            /// be drawing one.
             /// </summary>
-            public void DropCache()
+            public void DropPreview()
             {
                 if (Preview != null)
                 {
                     Preview.Dispose();
                     Preview = null;
                 }
-                Thumbnail = null;
             }
         }
 
@@ -82,7 +82,7 @@ namespace DocumentCapture
         #region private class CacheLock
 
         /// <summary>
-        /// While any lock is held, PurgeCache keeps the cache. Reading is never blocked.
+        /// While any lock is held, PurgeCache keeps the previews. Reading is never blocked.
         /// </summary>
         private class CacheLock : IImageDatabaseLock
         {
@@ -166,7 +166,7 @@ namespace DocumentCapture
             {
                 Page page = pages[index];
                 pages.RemoveAt(index);
-                page.DropCache();
+                page.DropPreview();
                 DeleteUnusedFile(page.FileName, page.IsTemporary);
             }
         }
@@ -179,7 +179,7 @@ namespace DocumentCapture
                 pages.Clear();
                 foreach (Page page in removed)
                 {
-                    page.DropCache();
+                    page.DropPreview();
                     DeleteUnusedFile(page.FileName, page.IsTemporary);
                 }
             }
@@ -245,29 +245,20 @@ namespace DocumentCapture
 
         /// <summary>
         /// A thumbnail that fits in 176 x 176, drawn unscaled by the caller. It is made when the
-        /// page is added; after PurgeCache it is made again from a preview that is not kept.
+        /// page is added or replaced, while its image is open anyway.
         /// </summary>
         public Image GetCachedThumbnail(int index)
         {
             lock (sync)
             {
-                Page page = pages[index];
-                if (page.Thumbnail == null)
-                {
-                    IDbImage image = page.Preview ?? CreateDbImage(page.FileName, page.Frame);
-                    if (image != null)
-                    {
-                        page.Thumbnail = CreateThumbnail(image.Image);
-                        if (image != page.Preview)
-                        {
-                            image.Dispose();
-                        }
-                    }
-                }
-                return page.Thumbnail;
+                return pages[index].Thumbnail;
             }
         }
 
+        /// <summary>
+        /// Drops the previews, the large part of the cache. The small thumbnails stay, so painting
+        /// after a purge need not decode every visible page again.
+        /// </summary>
         public void PurgeCache()
         {
             lock (sync)
@@ -278,7 +269,7 @@ namespace DocumentCapture
                 }
                 foreach (Page page in pages)
                 {
-                    page.DropCache();
+                    page.DropPreview();
                 }
             }
         }
@@ -329,7 +320,7 @@ namespace DocumentCapture
                 Page page = pages[FindIndex(id)];
                 string oldFile = page.FileName;
                 bool wasTemporary = page.IsTemporary;
-                page.DropCache();
+                page.DropPreview();
                 page.FileName = file;
                 page.Frame = 0;
                 page.IsTemporary = isTemporary;

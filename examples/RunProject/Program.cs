@@ -32,7 +32,7 @@ namespace RunProjectExample
             device.DriverInfo = new DriverProperty() { Name = scanner };
 
             ProjectResultCode result = JobRunnerImpl.RunProject(IntPtr.Zero, device, project, null, null, false);
-            Console.WriteLine("{0}: saved to {1}", result, Path.GetFullPath(project.ScanProfile.SaveSettings.GetSaveFolder()));
+            Console.WriteLine("{0} (save folder: {1})", result, Path.GetFullPath(project.ScanProfile.SaveSettings.GetSaveFolder()));
             return result == ProjectResultCode.Success ? 0 : 1;
         }
     }
