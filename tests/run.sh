@@ -2,7 +2,9 @@
 # Builds everything and runs the tests under Mono (with a virtual display where there is none).
 cd "$(dirname "$0")/.."
 dotnet build DocumentCapture.sln || exit 1
-runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+# The runner runs from beside the program, where the program looks for its data files (Application.ExecutablePath).
+cp "$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')"xunit.runner.console/2.9.3/tools/net48/xunit.* bin/Debug/
+runner=bin/Debug/xunit.console.exe
 export MONO_IOMAP=all
 # The program keeps its settings under the XDG config folder: the tests get a fresh one.
 export XDG_CONFIG_HOME="$(mktemp -d)"

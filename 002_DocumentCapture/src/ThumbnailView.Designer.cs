@@ -25,6 +25,7 @@ namespace DocumentCapture
 			this.rotateLeft90ToolStripButton = new ToolStripButton();
 			this.rotateRight90ToolStripButton = new ToolStripButton();
 			this.pageDeleteToolStripButton = new ToolStripButton();
+			this.zoomToolStripButton = new ToolStripButton();
 			this.thumbnailContextMenuStrip = new ContextMenuStrip(this.components);
 			this.rotateLeft90ToolStripMenuItem = new ToolStripMenuItem();
 			this.rotateRight90ToolStripMenuItem = new ToolStripMenuItem();
@@ -41,7 +42,8 @@ namespace DocumentCapture
 			this.thumbnailToolStrip.Items.AddRange(new ToolStripItem[] {
 				this.rotateLeft90ToolStripButton,
 				this.rotateRight90ToolStripButton,
-				this.pageDeleteToolStripButton});
+				this.pageDeleteToolStripButton,
+				this.zoomToolStripButton});
 			this.thumbnailToolStrip.Name = "thumbnailToolStrip";
 			// 
 			// rotateLeft90ToolStripButton
@@ -64,6 +66,13 @@ namespace DocumentCapture
 			this.pageDeleteToolStripButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
 			this.pageDeleteToolStripButton.Name = "pageDeleteToolStripButton";
 			this.pageDeleteToolStripButton.Click += new System.EventHandler(this.pageDeleteToolStripButton_Click);
+			// 
+			// zoomToolStripButton
+			// 
+			resources.ApplyResources(this.zoomToolStripButton, "zoomToolStripButton");
+			this.zoomToolStripButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
+			this.zoomToolStripButton.Name = "zoomToolStripButton";
+			this.zoomToolStripButton.Click += new System.EventHandler(this.zoomToolStripButton_Click);
 			// 
 			// thumbnailContextMenuStrip
 			// 
@@ -129,6 +138,7 @@ namespace DocumentCapture
 		private DoubleBufferedListView thumbnailListView;
 		private ToolStrip thumbnailToolStrip;
 		private ToolStripButton pageDeleteToolStripButton;
+		private ToolStripButton zoomToolStripButton;
 		private ToolStripButton rotateRight90ToolStripButton;
 		private ContextMenuStrip thumbnailContextMenuStrip;
 		private ToolStripMenuItem deleteImageToolStripMenuItem;
