@@ -53,7 +53,7 @@ namespace DocumentCapture
         /// </summary>
         /// <param name="value">埋め込む値</param>
         /// <returns>エスケープ済みの値</returns>
-        private static string QuoteArgument(string value)
+        internal static string QuoteArgument(string value)
         {
             if (value == null)
             {
@@ -102,7 +102,7 @@ namespace DocumentCapture
         /// Deviceランナーの存在するパスを取得します。<br/>
         /// </summary>
         /// <returns>Device Runner Path</returns>
-        private static string GetDeviceRunnerPath()
+        internal static string GetDeviceRunnerPath()
         {
             // The helper is expected in the same directory as this assembly.
             string deviceRunnerPath = string.Concat(

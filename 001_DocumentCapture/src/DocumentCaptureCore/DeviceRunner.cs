@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using System.Reflection;
 using DocumentCapture;
 
 namespace DocumentCaptureCore
@@ -45,12 +44,8 @@ namespace DocumentCaptureCore
             int exitCode;
             using (Process p = new Process())
             {
-                // Only double quotes in the driver name are escaped, as DeviceManager does.
-                p.StartInfo.Arguments = "/C /DS:\"" + (driverName ?? String.Empty).Replace("\"", "\\\"") + "\" /F:\"" + settingFile + "\" /O:\"" + outputFolder + "\"";
-                p.StartInfo.FileName = string.Concat(
-                    Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
-                    Path.DirectorySeparatorChar,
-                    "DeviceRunner.exe");
+                p.StartInfo.Arguments = "/C /DS:\"" + DeviceManager.QuoteArgument(driverName) + "\" /F:\"" + settingFile + "\" /O:\"" + outputFolder + "\"";
+                p.StartInfo.FileName = DeviceManager.GetDeviceRunnerPath();
                 p.Start();
                 p.WaitForExit();
                 exitCode = p.ExitCode;
