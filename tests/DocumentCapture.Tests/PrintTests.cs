@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
@@ -41,8 +39,7 @@ namespace DocumentCapture.Tests
         /// </summary>
         private static string[] DefinitionFiles()
         {
-            string exeDir = Path.GetDirectoryName(typeof(ActionStore).Assembly.Location);
-            return Directory.GetFiles(Path.Combine(exeDir, "Resources", "Applications", "Extensions"), "*.adi");
+            return Directory.GetFiles(SpecialPath.ActionExtensionsDir, "*.adi");
         }
 
         private ActionStore CreateStore()
@@ -66,18 +63,8 @@ namespace DocumentCapture.Tests
             chosen.Name = PdfPrinter;
             store.Update(PrintTypeId, new IAction[] { chosen });
             IAction action = store.CreateAction(PrintTypeId, chosen.Id);
-            for (int i = 0; i < 3; i++)
+            foreach (string file in RunProjectTests.MakePages(folder, 3))
             {
-                string file = Path.Combine(folder, "page" + i + ".png");
-                using (Bitmap page = new Bitmap(200 + (100 * i), 300, PixelFormat.Format24bppRgb))
-                {
-                    using (Graphics g = Graphics.FromImage(page))
-                    {
-                        g.Clear(Color.White);
-                        g.FillRectangle(Brushes.Black, 20, 20, 100, 100);
-                    }
-                    page.Save(file, ImageFormat.Png);
-                }
                 action.AddFile(new DocumentCaptureCore.TargetFileInfo(file));
             }
 

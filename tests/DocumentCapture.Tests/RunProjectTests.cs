@@ -28,8 +28,6 @@ namespace DocumentCapture.Tests
         public RunProjectTests()
         {
             Directory.CreateDirectory(folder);
-            // The program looks for action definitions beside the running executable, here the test runner.
-            Directory.CreateDirectory(SpecialPath.ActionExtensionsDir);
         }
 
         public void Dispose()
@@ -37,7 +35,7 @@ namespace DocumentCapture.Tests
             Directory.Delete(folder, true);
         }
 
-        private static List<string> MakePages(string dir, int count)
+        internal static List<string> MakePages(string dir, int count)
         {
             Directory.CreateDirectory(dir);
             List<string> pages = new List<string>();

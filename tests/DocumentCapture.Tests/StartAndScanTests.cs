@@ -47,8 +47,6 @@ namespace DocumentCapture.Tests
             Directory.CreateDirectory(Path.Combine(folder, "feed"));
             TempPathField.SetValue(null, Path.Combine(folder, "EpCU"));
             Environment.SetEnvironmentVariable("DEVICERUNNER_FEED", Path.Combine(folder, "feed"));
-            // MainForm looks for action definitions beside the running executable, here the test runner.
-            Directory.CreateDirectory(SpecialPath.ActionExtensionsDir);
             // The scan's load worker reports back through the UI thread's context, as under Application.Run.
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
         }
