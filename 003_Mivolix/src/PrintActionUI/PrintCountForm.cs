@@ -3,6 +3,7 @@ namespace PrintActionUI
     using System;
     using System.Drawing;
     using System.Windows.Forms;
+    using Mivolix.Action.Print;
 
     /// <summary>
     /// Asks for the number of copies just before printing. PrintActionImpl loads it by name and
@@ -11,8 +12,6 @@ namespace PrintActionUI
     /// </summary>
     public class PrintCountForm : Form
     {
-        private const int MaxCopies = 1000;
-
         private readonly Label printerLabel = new Label();
         private readonly NumericUpDown copiesUpDown = new NumericUpDown();
 
@@ -29,7 +28,7 @@ namespace PrintActionUI
             this.copiesUpDown.Location = new Point(90, 40);
             this.copiesUpDown.Width = 70;
             this.copiesUpDown.Minimum = 1;
-            this.copiesUpDown.Maximum = MaxCopies;
+            this.copiesUpDown.Maximum = PrintActionImpl.MaxCopies;
 
             Button okButton = new Button();
             okButton.Text = "Print";
@@ -58,7 +57,7 @@ namespace PrintActionUI
         public int Copies
         {
             get { return (int)this.copiesUpDown.Value; }
-            set { this.copiesUpDown.Value = Math.Max(1, Math.Min(MaxCopies, value)); }
+            set { this.copiesUpDown.Value = Math.Max(1, Math.Min(PrintActionImpl.MaxCopies, value)); }
         }
 
         /// <summary>

@@ -13,8 +13,6 @@ namespace PrintActionUI
     /// </summary>
     internal class PrintRunnerForm : Form, IActionRunnerUI
     {
-        private const int MaxCopies = 1000;
-
         private readonly ComboBox printerComboBox = new ComboBox();
         private readonly NumericUpDown copiesUpDown = new NumericUpDown();
         private readonly CheckBox fitToPageCheckBox = new CheckBox();
@@ -45,7 +43,7 @@ namespace PrintActionUI
             this.copiesUpDown.Location = new Point(90, 44);
             this.copiesUpDown.Width = 70;
             this.copiesUpDown.Minimum = 1;
-            this.copiesUpDown.Maximum = MaxCopies;
+            this.copiesUpDown.Maximum = PrintActionImpl.MaxCopies;
 
             this.fitToPageCheckBox.Text = "Fit to page";
             this.fitToPageCheckBox.AutoSize = true;
@@ -101,7 +99,7 @@ namespace PrintActionUI
                 this.printerComboBox.SelectedIndex = 0;
             }
 
-            this.copiesUpDown.Value = Math.Max(1, Math.Min(MaxCopies, start.Copies));
+            this.copiesUpDown.Value = Math.Max(1, Math.Min(PrintActionImpl.MaxCopies, start.Copies));
             this.fitToPageCheckBox.Checked = start.FitToPageCheck;
             this.confirmationCheckBox.Checked = start.ShowConfirmationScreen;
 

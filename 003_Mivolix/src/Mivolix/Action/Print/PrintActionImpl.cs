@@ -26,7 +26,7 @@ namespace Mivolix.Action.Print
         /// <summary>
         /// xsiの記入要求事項に準拠 0～1000
         /// </summary>
-        private const int MaxCopies = 1000;
+        public const int MaxCopies = 1000;
 
         private int printedIndex;
 
