@@ -81,8 +81,11 @@ namespace DocumentCapture
                 this.HasError = true;
                 DoError(ae);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // Any other failure is shown the same way.
+                this.HasError = true;
+                errorMessage = ex.Message;
             }
         }
 
@@ -178,6 +181,12 @@ namespace DocumentCapture
         /// <param name="e">イベントに関連するデータを格納している</param>
         private void cancelButton_Click(object sender, EventArgs e)
         {
+            // Once the worker has completed, the button reads Close and closes the form.
+            if (!this.backgroundWorker1.IsBusy)
+            {
+                this.Close();
+                return;
+            }
             try
             {
                 if (this.action != null)

@@ -17,6 +17,11 @@ namespace DocumentCapture
         private System.Delegate delegateProc;
 
         /// <summary>
+        /// What the task threw; null when it succeeded.
+        /// </summary>
+        private Exception taskError;
+
+        /// <summary>
         /// BusyDialogクラスの新しいインスタンスを初期化する。
         /// </summary>
         public BusyDialog()
@@ -41,6 +46,7 @@ namespace DocumentCapture
             // creates the handle. The handlers wait for the handle.
             task.BeginInvoke(new AsyncCallback(MyCallback), null);
             this.ShowDialog(parent);
+            ThrowIfFailed();
         }
 
         /// <summary>
@@ -56,11 +62,13 @@ namespace DocumentCapture
             delegateProc = threadProc;
             Text = Resources.Progress_Label;
             this.processLabel.Text = Resources.Saving_Label;
-            threadProc.BeginInvoke(param, saveSetting, new AsyncCallback(MyCallback), null);
-
+            // The handler is attached before the task starts, so no early report is lost.
             param.ProgressChanged += new ProgressChangedEventHandler(param_ProgressChanged);
 
+            threadProc.BeginInvoke(param, saveSetting, new AsyncCallback(MyCallback), null);
+
             this.ShowDialog(parent);
+            ThrowIfFailed();
         }
 
         /// <summary>
@@ -79,6 +87,7 @@ namespace DocumentCapture
             // its own thread.
             threadProc.BeginInvoke(cmd, itemIndices, new ProgressChangedEventHandler(param_ProgressChanged), new AsyncCallback(MyCallback), null);
             this.ShowDialog(parent);
+            ThrowIfFailed();
         }
 
         internal void DoTask(DoEffectDelegate threadProc, int[] itemIndices, IBitmapEffect effect, IWin32Window parent)
@@ -87,6 +96,18 @@ namespace DocumentCapture
             processLabel.Text = Resources.Processing_Label;
             threadProc.BeginInvoke(effect, itemIndices, new ProgressChangedEventHandler(param_ProgressChanged), new AsyncCallback(MyCallback), null);
             ShowDialog(parent);
+            ThrowIfFailed();
+        }
+
+        /// <summary>
+        /// Throws ActionException when the task failed.
+        /// </summary>
+        private void ThrowIfFailed()
+        {
+            if (taskError != null)
+            {
+                throw new ActionException(taskError.Message, taskError);
+            }
         }
 
         /// <summary>
@@ -152,12 +173,11 @@ namespace DocumentCapture
         /// <param name="ar">スレッド操作のステータス情報を格納している</param>
         private void DoFinish(IAsyncResult ar)
         {
-            // EndInvoke rethrows what the task threw, but TryEndInvoke discards it, so
-            // DialogResult is OK either way.
+            // EndInvoke rethrows what the task threw; TryEndInvoke keeps it for DoTask to throw.
             TryEndInvoke(ar);
             progressBar1.Value = 100;
             // Setting DialogResult on the modal dialog closes it and ends ShowDialog in DoTask.
-            DialogResult = DialogResult.OK;
+            DialogResult = taskError == null ? DialogResult.OK : DialogResult.Abort;
         }
 
         /// <summary>
@@ -181,10 +201,15 @@ namespace DocumentCapture
                     {
                         ((DoTransformDelegate)delegateProc).EndInvoke(ar);
                     }
+                    else if (delegateProc is DoEffectDelegate)
+                    {
+                        ((DoEffectDelegate)delegateProc).EndInvoke(ar);
+                    }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                taskError = ex;
             }
         }
     }

@@ -185,11 +185,11 @@ namespace DocumentCapture
                     }
                 }
             }
-            if (eventType == ScannerEventType.Job)
+            // With no event loaded at all there is no template, and the list stays empty.
+            if (eventType == ScannerEventType.Job && (jobEventInfo != null || this.eventInfoList.Count > 0))
             {
                 if (jobEventInfo == null)
                 {
-                    // Throws ArgumentOutOfRangeException when no event was loaded.
                     jobEventInfo = this.eventInfoList[0];   // 仕方がないので先頭の物をテンプレートにする
                 }
                 // Adds a copy of the template for each table id still missing, so in Job mode

@@ -111,8 +111,8 @@ namespace DocumentCapture
 		}
 		
 		/// <summary>
-		/// The new image is inserted at the target index, which pushes the old item one place back,
-		/// so RemoveAt on the same index then drops the old one.
+		/// The new image is inserted after the target index (ImageDatabase.InsertImage), so the old
+		/// item stays at that index and RemoveAt on the same index then drops the old one.
 		/// </summary>
 		private void DoReplaceImage(FileLoadParam param, FileLoadCompletionParam completionResult, int index, string file)
 		{
@@ -203,6 +203,7 @@ namespace DocumentCapture
 				completionResult.Thumbnails = new List<System.Drawing.Image>();
 				completionResult.ErrorFiles = new List<string>();
 				int count = 0;
+				int insertedCount = 0;
 				foreach (var file in param.Files)
 				{
 					try
@@ -222,7 +223,11 @@ namespace DocumentCapture
 								}
 								break;
 							case FileLoadOperation.Insert:
-								this.DoInsertImage(param.InsertPosition - 1, completionResult, file, param.IsTemporary);
+								// Each file goes after the pages inserted before it, so the sorted
+								// order is kept.
+								int itemCount = this.imageDatabase.ItemCount;
+								this.DoInsertImage(param.InsertPosition - 1 + insertedCount, completionResult, file, param.IsTemporary);
+								insertedCount += this.imageDatabase.ItemCount - itemCount;
 								break;
 							case FileLoadOperation.Add:
 							default:
@@ -241,6 +246,7 @@ namespace DocumentCapture
 					}
 					catch (Exception)
 					{
+						completionResult.ErrorFiles.Add(file);
 					}
 
 					if (e.Cancel)

@@ -43,9 +43,9 @@ namespace DocumentCapture
 			}
 
 			// Above 25,000,000 pixels a renderable format skips GDI+ entirely and is drawn line by
-			// line at the target size. Width * Height is int arithmetic, so for example 50,000 x
-			// 50,000 overflows and the size check can fail.
-			if (bmp.Width * bmp.Height > LargeImageSizeInPixels && CanRender(bmp))
+			// line at the target size. Width * Height is taken as a long, so a huge page does not
+			// overflow the size check.
+			if ((long)bmp.Width * bmp.Height > LargeImageSizeInPixels && CanRender(bmp))
 			{
 				rcImage = DrawWithCustomRender(g, bmp, rcImage);
 				return;

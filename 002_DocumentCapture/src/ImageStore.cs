@@ -120,24 +120,18 @@ namespace DocumentCapture
 		}
 
 		/// <summary>
-		/// An existing entry is disposed, and its file deleted, before the new one is created; if
-		/// creation fails, the index ends up with no entry.
+		/// The new entry is created before an existing one is disposed and its file deleted; if
+		/// creation fails, the old entry stays and the error goes on to the caller.
 		/// </summary>
 		internal void Save(int index, Bitmap bmp)
 		{
-			try
+			var item = new ItemData(bmp);
+			if (items.ContainsKey(index))
 			{
-				if (items.ContainsKey(index))
-				{
-					items[index].Dispose();
-					items.Remove(index);
-				}
-				var item = new ItemData(bmp);
-				items.Add(index, item);
+				items[index].Dispose();
+				items.Remove(index);
 			}
-			catch
-			{
-			}
+			items.Add(index, item);
 		}
 
 		internal void Save(int index, string fileName)
@@ -288,7 +282,7 @@ namespace DocumentCapture
 						writer = null;
 					}
 					// The file is stored only when at least Height lines were written; an
-					// incomplete image is left unregistered.
+					// incomplete image is left unregistered and its file deleted.
 					if (lineIndex >= height)
 					{
 						if (File.Exists(fileName))
@@ -296,6 +290,10 @@ namespace DocumentCapture
 							this.store.Save(imageIndex, fileName);
 							this.fileName = string.Empty;
 						}
+					}
+					else if (File.Exists(fileName))
+					{
+						File.Delete(fileName);
 					}
 				}
 

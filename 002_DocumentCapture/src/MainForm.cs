@@ -105,19 +105,26 @@ namespace DocumentCapture
 			if (!DesignMode)
 			{
 				// The device dialog is offered again whenever selection throws
-				// NotSupportedException; a cancel throws OperationCanceledException, which leaves
+				// NotSupportedException, and shown when the chosen device cannot be used
+				// (ArgumentException); a cancel throws OperationCanceledException, which leaves
 				// this method and stops construction.
+				bool mustShowSelector = false;
 				while (true)
 				{
 					try
 					{
-						if (this.SelectDevice(false) != DialogResult.OK)
+						if (this.SelectDevice(mustShowSelector) != DialogResult.OK)
 						{
 							throw new OperationCanceledException();
 						}
 					}
 					catch (NotSupportedException)
 					{
+						continue;
+					}
+					catch (ArgumentException)
+					{
+						mustShowSelector = true;
 						continue;
 					}
 					break;
@@ -137,6 +144,10 @@ namespace DocumentCapture
 				}
 				catch (NotSupportedException)
 				{
+				}
+				catch (ArgumentException)
+				{
+					// An unusable device is ignored; the scan then asks for a scanner.
 				}
 
 				InitializeAction();
@@ -852,8 +863,8 @@ namespace DocumentCapture
 
 		private void SetToEndPosition()
 		{
-			// The horizontal scroll position is set from the content height.
-			this.AutoScrollPosition = new Point(this.AutoScrollMinSize.Height, 0);
+			// The vertical scroll position is set from the content height.
+			this.AutoScrollPosition = new Point(0, this.AutoScrollMinSize.Height);
 		}
 
 		private void SetToHomePosition()

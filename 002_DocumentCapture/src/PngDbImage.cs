@@ -102,6 +102,8 @@ namespace DocumentCapture
                 // The PNG carries one dpi value, used for both axes.
                 this.VerticalResolution = this.HorizontalResolution = readerImpl.Dpi;
                 this.PixelFormat = readerImpl.Format;
+                // A line as ReadLine fills it, padded to four bytes as in a bitmap.
+                this.Stride = (readerImpl.Width * System.Drawing.Image.GetPixelFormatSize(readerImpl.Format) + 31) / 32 * 4;
                 return true;
             }
 

@@ -39,8 +39,13 @@ namespace DocumentCapture
                     Application.Run(new MainForm());
                 }
             }
-            catch (Exception)
+            catch (OperationCanceledException)
             {
+                // The scanner dialog was cancelled at the start: the program ends.
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
             if (mutex != null)

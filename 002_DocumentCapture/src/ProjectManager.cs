@@ -150,12 +150,12 @@ namespace DocumentCapture
             string path = Path.Combine(SpecialPath.PhotoScanDataFolder, DeployFlagFile);
             iniFile.Load(path);
             string modelString = "Model" + deviceInfo.ModelId.ToString("X4");
-            // The value is written as 0 only when the stored or default value is 1; the deployed
-            // argument is not consulted.
-            bool first = 1 != iniFile.GetValueAsInt(modelString, DeployFlagKey, 1);
-            if (!first)
+            // Deployed is written as 0 and not deployed as 1 (the default, which IsProjectDeployed
+            // reads as not deployed), when the stored value differs.
+            int value = deployed ? 0 : 1;
+            if (value != iniFile.GetValueAsInt(modelString, DeployFlagKey, 1))
             {
-                iniFile.SetValueAsInt(modelString, DeployFlagKey, 0);
+                iniFile.SetValueAsInt(modelString, DeployFlagKey, value);
                 iniFile.Save(path);
             }
         }

@@ -30,16 +30,21 @@ namespace DocumentCapture
 		[SecurityPermissionAttribute(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.UnmanagedCode)]
 		public System.Drawing.Image DoCommand(System.Drawing.Image img)
 		{
+			bool rotated = false;
 			try
 			{
 				// Rotate the image.
 				img.RotateFlip(rotateFlipType);
+				rotated = true;
 				return (Image)(img.Clone());
 			}
 			// Exception occurs, if the memory is not enough.
 			catch (ExternalException)
 			{}
-			return DoRotateBigImage((Bitmap)img, rotateFlipType);
+			catch (OutOfMemoryException)
+			{}
+			// When only the clone failed, img is already rotated and is not rotated again.
+			return rotated ? img : DoRotateBigImage((Bitmap)img, rotateFlipType);
 		}
 
 		/// <summary>
@@ -163,25 +168,36 @@ namespace DocumentCapture
 			stemp = Path.GetTempFileName();
             
             Bitmap rotatedImage = null;
-			using (FileStream fs = new FileStream(stemp, FileMode.Create, FileAccess.ReadWrite))
+			try
 			{
-                delegateWriteFunc(bmp, fs, buf);
+				using (FileStream fs = new FileStream(stemp, FileMode.Create, FileAccess.ReadWrite))
+				{
+					delegateWriteFunc(bmp, fs, buf);
 
-                if (this.RequestMemory != null)
-                {
-                    this.RequestMemory(this, null);
-                }
+					if (this.RequestMemory != null)
+					{
+						this.RequestMemory(this, null);
+					}
 
-				rotatedImage = ReadRotatedFile(width, height, format, fs, buf, xRes, yRes);
+					rotatedImage = ReadRotatedFile(width, height, format, fs, buf, xRes, yRes);
+				}
 			}
-			// Delete temp file
-			if (File.Exists(stemp))
+			finally
 			{
-				File.Delete(stemp);
-				stemp = String.Empty;
+				// Delete temp file, also when writing it failed
+				if (File.Exists(stemp))
+				{
+					File.Delete(stemp);
+					stemp = String.Empty;
+				}
 			}
             if (rotatedImage != null)
             {
+                // An indexed image keeps the source palette.
+                if ((format & PixelFormat.Indexed) != 0)
+                {
+                    rotatedImage.Palette = bmp.Palette;
+                }
                 return rotatedImage;
             }
             throw new ArgumentException();
@@ -223,6 +239,7 @@ namespace DocumentCapture
 					#if DEBUG
 					Trace.WriteLine("RotateTransform.WriteFile_8bppRotate270:過剰OutOfMemoryの可能性があります。");
 					#endif
+					throw;
 				}
 				finally
 				{
@@ -272,6 +289,7 @@ namespace DocumentCapture
 					#if DEBUG
 					Trace.WriteLine("RotateTransform.WriteFile_24bppRotate270:過剰OutOfMemoryの可能性があります。");
 					#endif
+					throw;
 				}
 				finally
 				{
@@ -321,6 +339,7 @@ namespace DocumentCapture
 					#if DEBUG
 					Trace.WriteLine("RotateTransform.WriteFile_24bppRotate90:過剰OutOfMemoryの可能性があります。");
 					#endif
+					throw;
 				}
 				finally
 				{
@@ -368,6 +387,7 @@ namespace DocumentCapture
 					#if DEBUG
 					Trace.WriteLine("RotateTransform.WriteFile_8bppRotate90:過剰OutOfMemoryの可能性があります。");
 					#endif
+					throw;
 				}
 				finally
 				{
@@ -428,6 +448,7 @@ namespace DocumentCapture
 					#if DEBUG
 					Trace.WriteLine("RotateTransform.WriteFile_24bppRotate180:過剰OutOfMemoryの可能性があります。");
 					#endif
+					throw;
 				}
 				finally
 				{
@@ -478,6 +499,7 @@ namespace DocumentCapture
 					#if DEBUG
 					Trace.WriteLine("RotateTransform.WriteFile_24bppRotate180:過剰OutOfMemoryの可能性があります。");
 					#endif
+					throw;
 				}
 				finally
 				{
@@ -532,6 +554,7 @@ namespace DocumentCapture
                         #if DEBUG
                         Trace.WriteLine("RotateTransform.ReadRotatedFile:過剰OutOfMemoryの可能性があります。");
                         #endif
+                        throw;
                     }
 					finally
 					{

@@ -72,9 +72,7 @@ namespace DocumentCapture
         public void Process(IImageReader reader, IImageWriterFactory writerFactory)
         {
             // Any failure here reaches the caller as an ApplicationException with the disk-space
-            // message, whatever its cause. The half turn and the tile paths swallow their own
-            // errors, so it can only come from SeekToBegin, the in-memory quarter turns or the
-            // copy.
+            // message, whatever its cause.
             try
             {
                 // Every path reads the source line by line from the top, so the reader is rewound
@@ -116,8 +114,7 @@ namespace DocumentCapture
 
         /// <summary>
         /// Splits the page into tile files and turns each file in place. It then stitches output
-        /// lines together from one tile per tile row. Errors are swallowed, so the caller gets no
-        /// exception from this path.
+        /// lines together from one tile per tile row. Errors go on to the caller.
         /// </summary>
         private void RotateCCWInTile(IImageReader reader, IImageWriterFactory writerFactory)
         {
@@ -130,7 +127,8 @@ namespace DocumentCapture
                 int count = 0;
                 foreach (string file in tileInfo.Values)
                 {
-                    using (Bitmap bit = new Bitmap(file))
+                    // Read through memory, so the tile file is not held open and can be saved over.
+                    using (Bitmap bit = new Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(file))))
                     {
                         bit.RotateFlip(RotateFlipType.Rotate270FlipNone);
                         bit.Save(file);
@@ -155,8 +153,14 @@ namespace DocumentCapture
                     // 2500-line page gives (2500 + 1023) / 1024 = 3.
                     int xTileCount = (reader.Height + 1024 - 1) / 1024;
                     Bitmap[] bitmaps = new Bitmap[xTileCount];
-                    WriteCCWTile(reader, tileInfo, writer, xTileCount, bitmaps);
-                    DeleteBitmap(xTileCount, bitmaps);
+                    try
+                    {
+                        WriteCCWTile(reader, tileInfo, writer, xTileCount, bitmaps);
+                    }
+                    finally
+                    {
+                        DeleteBitmap(xTileCount, bitmaps);
+                    }
                 }
                 finally
                 {
@@ -166,13 +170,12 @@ namespace DocumentCapture
                     }
                 }
             }
-            catch
+            finally
             {
-                // Noinspection... て書いたら握りつぶして大丈夫 EMPR_EmptyCatchBlock_002740
+                // The tile files are removed even when turning or writing them failed; the error
+                // goes on to the caller.
+                DeleteFiles(tileInfo);
             }
-            // Runs after the catch, so the tile files are removed even when turning or writing
-            // them failed.
-            DeleteFiles(tileInfo);
         }
 
         /// <summary>
@@ -393,7 +396,8 @@ namespace DocumentCapture
                 int count = 0;
                 foreach (string file in tileInfo.Values)
                 {
-                    using (Bitmap bit = new Bitmap(file))
+                    // Read through memory, so the tile file is not held open and can be saved over.
+                    using (Bitmap bit = new Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(file))))
                     {
                         bit.RotateFlip(RotateFlipType.Rotate90FlipNone);
                         bit.Save(file);
@@ -411,8 +415,14 @@ namespace DocumentCapture
                 {
                     int xTileCount = (reader.Height + 1024 - 1) / 1024;
                     Bitmap[] bitmaps = new Bitmap[xTileCount];
-                    WriteClockwiseTile(reader, tileInfo, writer, xTileCount, bitmaps);
-                    DeleteBitmap(xTileCount, bitmaps);
+                    try
+                    {
+                        WriteClockwiseTile(reader, tileInfo, writer, xTileCount, bitmaps);
+                    }
+                    finally
+                    {
+                        DeleteBitmap(xTileCount, bitmaps);
+                    }
                 }
                 finally
                 {
@@ -422,11 +432,10 @@ namespace DocumentCapture
                     }
                 }
             }
-            catch
+            finally
             {
-                // Noinspection... て書いたら握りつぶして大丈夫 EMPR_EmptyCatchBlock_002740
+                DeleteFiles(tileInfo);
             }
-            DeleteFiles(tileInfo);
         }
 
         /// <summary>
@@ -515,6 +524,11 @@ namespace DocumentCapture
         /// </summary>
         private static void DeleteFiles(Dictionary<int, string> tileInfo)
         {
+            // No map when making the tiles failed.
+            if (tileInfo == null)
+            {
+                return;
+            }
             foreach (string file in tileInfo.Values)
             {
                 try
@@ -531,29 +545,22 @@ namespace DocumentCapture
         /// <summary>
         /// The in-memory attempt returns false when the page is over Threshold, and it may throw
         /// OutOfMemoryException during allocation. Both cases lead to the file path. Every other
-        /// error is swallowed here.
+        /// error goes on to the caller.
         /// </summary>
         private void Rotate180(IImageReader reader, IImageWriterFactory writerFactory)
         {
+            bool result = false;
             try
             {
-                bool result = false;
-                try
-                {
-                    result = Process180InMemory(reader, writerFactory);
-                }
-                catch (OutOfMemoryException)
-                {
-                    // Memory.Alloc() 処理の中でメモリーがたりずに例外になっている模様
-                }
-                if (!result)
-                {
-                    Process180InFile(reader, writerFactory);
-                }
+                result = Process180InMemory(reader, writerFactory);
             }
-            catch
+            catch (OutOfMemoryException)
             {
-                // Noinspection... て書いたら握りつぶして大丈夫 EMPR_EmptyCatchBlock_002740
+                // Memory.Alloc() 処理の中でメモリーがたりずに例外になっている模様
+            }
+            if (!result)
+            {
+                Process180InFile(reader, writerFactory);
             }
         }
 

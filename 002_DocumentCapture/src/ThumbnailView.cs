@@ -121,6 +121,8 @@ namespace DocumentCapture
 				var format = StringFormat.GenericDefault;
 				format.Alignment = StringAlignment.Center;
 				format.LineAlignment = StringAlignment.Far;
+				// GenericDefault hands out a new format on each call, released here.
+				using (format)
 				using (Brush brush = new SolidBrush(e.Item.ForeColor))
 				{
 					if (e.Item.Text.Length > 10)

@@ -146,7 +146,7 @@ namespace DocumentCapture
 				int yOffset = totalSize.Height;
 				if (isLastImage && addCount % 2 == 1)
 				{
-					itemRectangles.Add(new Rectangle(xOffset, yOffset + 16, drawSize.Width, drawSize.Height));
+					itemRectangles.Add(new Rectangle(xOffset + prevSize.Width + 6, yOffset + 16, drawSize.Width, drawSize.Height));
 				}
 				else
 				{

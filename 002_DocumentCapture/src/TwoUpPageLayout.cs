@@ -157,7 +157,7 @@ namespace DocumentCapture
 				// and page*2+1.
 				if (isLastImage && addCount % 2 == 1)
 				{
-					itemRectangles.Add(new Rectangle(xOffset, yOffset + 32, drawSize.Width, drawSize.Height));
+					itemRectangles.Add(new Rectangle(xOffset + prevSize.Width + 6, yOffset + 32, drawSize.Width, drawSize.Height));
 				}
 				else
 				{

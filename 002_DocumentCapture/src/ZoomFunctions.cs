@@ -52,7 +52,8 @@ namespace DocumentCapture {
         /// </summary>
         public double GetZoomRatio(ImageInfo screenInfo, ImageInfo imageInfo, PageViewStyle pageViewStyle)
         {
-            double width1 = (((float)screenInfo.DpiX) * imageInfo.Size.Width / imageInfo.DpiX);
+            // Without a valid image dpi the pixel size stands for the actual size, as in ActualSizeZoom.
+            double width1 = imageInfo.DpiX <= 0 ? imageInfo.Size.Width : (((float)screenInfo.DpiX) * imageInfo.Size.Width / imageInfo.DpiX);
             double height1 = (((float)screenInfo.DpiY) * imageInfo.Size.Height / imageInfo.DpiY);
             
             System.Drawing.Size s = CalcDrawSize(screenInfo, imageInfo, pageViewStyle);
@@ -108,7 +109,8 @@ namespace DocumentCapture {
     {
         public double GetZoomRatio(ImageInfo screenInfo, ImageInfo imageInfo, PageViewStyle pageViewStyle)
         {
-            double width1 = (((float)screenInfo.DpiX) * imageInfo.Size.Width / imageInfo.DpiX);
+            // Without a valid image dpi the pixel size stands for the actual size, as in ActualSizeZoom.
+            double width1 = imageInfo.DpiX <= 0 ? imageInfo.Size.Width : (((float)screenInfo.DpiX) * imageInfo.Size.Width / imageInfo.DpiX);
             double height1 = (((float)screenInfo.DpiY) * imageInfo.Size.Height / imageInfo.DpiY);
 
             System.Drawing.Size s = CalcDrawSize(screenInfo, imageInfo, pageViewStyle);
@@ -142,7 +144,8 @@ namespace DocumentCapture {
     {
         public double GetZoomRatio(ImageInfo screenInfo, ImageInfo imageInfo, PageViewStyle pageViewStyle)
         {
-            double width1 = (((float)screenInfo.DpiX) * imageInfo.Size.Width / imageInfo.DpiX);
+            // Without a valid image dpi the pixel size stands for the actual size, as in ActualSizeZoom.
+            double width1 = imageInfo.DpiX <= 0 ? imageInfo.Size.Width : (((float)screenInfo.DpiX) * imageInfo.Size.Width / imageInfo.DpiX);
             double height1 = (((float)screenInfo.DpiY) * imageInfo.Size.Height / imageInfo.DpiY);
 
             System.Drawing.Size s = CalcDrawSize(screenInfo, imageInfo, pageViewStyle);

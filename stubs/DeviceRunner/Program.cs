@@ -2,7 +2,8 @@
 // It answers the switches DocumentCapture.exe starts it with (values may be wrapped in "..."):
 //   /E /F:<file>                 writes the scanner list: [AllMivolixDS] count=N, name0..name{N-1}.
 //   /M /DS:<name> /F:<file>      writes [<name>] ModelID, EventType, EventCount, DevInfAlias, ModelDependency and
-//                                PSUSupport into <file> (ScanModule.ini), keeping its other sections.
+//                                PSUSupport into <file> (ScanModule.ini), keeping its other sections; a name that
+//                                is not in the scanner list gets nothing, so its ModelID stays 0.
 //   /C /DS:<name> /F:<setting> /O:<folder>
 //                                scans: one PNG page per image file (png, jpg, jpeg, bmp, tif, tiff, gif) in the
 //                                feed folder, in name order, written to <folder> as page0001.png, page0002.png, ...
@@ -77,7 +78,7 @@ namespace DeviceRunner
             return null;
         }
 
-        private static void WriteScannerList(string file)
+        private static List<string> ScannerNames()
         {
             string value = Environment.GetEnvironmentVariable("DEVICERUNNER_SCANNERS") ?? DefaultScanners;
             List<string> names = new List<string>();
@@ -88,7 +89,12 @@ namespace DeviceRunner
                     names.Add(name.Trim());
                 }
             }
+            return names;
+        }
 
+        private static void WriteScannerList(string file)
+        {
+            List<string> names = ScannerNames();
             StringBuilder text = new StringBuilder();
             text.Append("[AllMivolixDS]\r\n");
             text.Append("count=").Append(names.Count.ToString(CultureInfo.InvariantCulture)).Append("\r\n");
@@ -101,6 +107,11 @@ namespace DeviceRunner
 
         private static void WriteModelInfo(string device, string file)
         {
+            if (!ScannerNames().Contains(device))
+            {
+                return;
+            }
+
             // The other sections are copied as they are; the device's own section is written anew at the end.
             List<string> lines = new List<string>();
             if (File.Exists(file))

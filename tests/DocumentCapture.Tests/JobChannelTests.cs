@@ -35,6 +35,8 @@ namespace DocumentCapture.Tests
                     using (JobChannelClient client = new JobChannelClient())
                     {
                         Assert.True(client.TryConnect(Port));
+                        // Connecting again keeps the client's one channel.
+                        Assert.True(client.TryConnect(Port));
                         JobChannel channel = JobChannel.CreateObject(Port);
                         Assert.NotNull(channel);
                         channel.Start();

@@ -346,6 +346,12 @@ namespace DocumentCapture.Tests
                 }
             }
 
+            // A streamed line is as long as the page's bitmap line.
+            using (IImageReader reader = new PngReaderFactory().Create(new PageFile(file)))
+            {
+                Assert.Equal(Width * 3, reader.Stride);
+            }
+
             using (ImageStore store = new ImageStore())
             {
                 foreach (RotationEffectAngle angle in new[] { RotationEffectAngle.Clockwise, RotationEffectAngle.CounterClockwise })
@@ -387,6 +393,65 @@ namespace DocumentCapture.Tests
                         }
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Output that cannot be written, as on a full disk.
+        /// </summary>
+        private sealed class FullDisk : IImageWriterFactory
+        {
+            public IImageWriter CreateFileWriter(string file, int width, int height, PixelFormat format, int horizontalDpi, int verticalDpi, Color[] palette)
+            {
+                throw new IOException("The disk is full.");
+            }
+        }
+
+        [Fact]
+        public void TurnErrorsReachTheCallerThroughTheBusyDialog()
+        {
+            string file = Path.Combine(Folder, "small.png");
+            using (Bitmap page = new Bitmap(40, 30, PixelFormat.Format24bppRgb))
+            {
+                page.Save(file, ImageFormat.Png);
+            }
+            using (IImageReader reader = new ReaderAdapter(new PngReaderFactory().Create(new PageFile(file))))
+            using (RotationEffect effect = new RotationEffect())
+            {
+                effect.Angle = RotationEffectAngle.Rot180;
+                Assert.Equal(Resources.Message_DiskSpaceNoEnough, Assert.Throws<ApplicationException>(() => effect.Process(reader, new FullDisk())).Message);
+            }
+
+            using (BusyDialog dialog = new BusyDialog())
+            {
+                DoEffectDelegate failing = (effect, items, progress) => { throw new IOException("The disk is full."); };
+                Assert.Equal("The disk is full.", Assert.Throws<Mivolix.Action.ActionException>(() => dialog.DoTask(failing, new int[0], null, null)).Message);
+            }
+        }
+
+        private sealed class Canvas : ICanvasInfo
+        {
+            public Size CanvasSize { get { return new Size(1200, 800); } }
+
+            public int HorizontalScrollPosition { get { return 0; } }
+
+            public int VerticalScrollPosition { get { return 0; } }
+        }
+
+        [Fact]
+        public void ALonePageSitsInTheRightHalfAndFitZoomsNeedNoDpi()
+        {
+            foreach (IPageLayout layout in new IPageLayout[] { new TwoUpPageLayout(new Canvas()), new TwoUpPageContinuasPageLayout(new Canvas()) })
+            {
+                layout.AddPageItem(new Size(500, 700), true);
+                Assert.True(layout.GetItemRectangle(0).Left > 600, layout.GetType().Name + " " + layout.GetItemRectangle(0));
+            }
+
+            ImageInfo screen = new ImageInfo(new Size(1000, 800), 96, 96);
+            ImageInfo noDpi = new ImageInfo(new Size(500, 400), 0, 0);
+            foreach (IPageZoom zoom in new IPageZoom[] { new PageFitZoom(), new HeightFitZoom(), new WidthFitZoom() })
+            {
+                Assert.True(zoom.GetZoomRatio(screen, noDpi, PageViewStyle.SinglePage) > 0, zoom.GetType().Name);
             }
         }
 

@@ -68,6 +68,16 @@ namespace DocumentCapture.Tests
                 action.AddFile(new DocumentCaptureCore.TargetFileInfo(file));
             }
 
+            Assert.Equal(3, PrintedPages(action));
+            // The same action prints every page again.
+            Assert.Equal(3, PrintedPages(action));
+        }
+
+        /// <summary>
+        /// Runs the action and counts the pages of the PDF that its print became.
+        /// </summary>
+        private static int PrintedPages(IAction action)
+        {
             // CUPS-PDF writes the print, a moment later, into ~/PDF of the user who prints.
             string pdfDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
             HashSet<string> before = new HashSet<string>(Directory.Exists(pdfDir) ? Directory.GetFiles(pdfDir, "*.pdf") : new string[0]);
@@ -93,7 +103,7 @@ namespace DocumentCapture.Tests
                     // Still being written.
                 }
             }
-            Assert.Equal(3, pages);
+            return pages;
         }
 
         [Fact]
@@ -130,6 +140,14 @@ namespace DocumentCapture.Tests
             Assert.False(read.FitToPageCheck);
             Assert.True(read.ShowConfirmationScreen);
             Assert.Equal(new byte[] { 1, 2, 250 }, read.DeviceRawData);
+
+            // An action element with nothing in it ends at its own end tag.
+            using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(new StringReader("<Actions><PrintAction></PrintAction><Next/></Actions>")))
+            {
+                reader.ReadToFollowing("PrintAction");
+                new PrintActionImpl().ReadXml(reader);
+                Assert.Equal("Next", reader.Name);
+            }
         }
 
         [Fact]

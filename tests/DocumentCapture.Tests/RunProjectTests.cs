@@ -165,6 +165,58 @@ namespace DocumentCapture.Tests
             scheme.Add(new CounterCharacterNamingItem(4, 7));
 
             Assert.Equal("Invoices" + Path.DirectorySeparatorChar + "scan2024-01-02-153005_0007", scheme.ToString());
+
+            // With the current time asked for, a time kept from an earlier day gives today's date.
+            DateTimeCharacterNamingItem now = new DateTimeCharacterNamingItem(DateTime.Now.AddDays(-1), false, DateFormat.YYYYMMDD, TimeFormat.None);
+            now.UseCurrentTime = true;
+            Assert.Equal(DateTime.Now.ToString("yyyyMMdd"), now.ToString());
+        }
+
+        [Fact]
+        public void SavedProjectKeepsItsActionIdShowFlagAndIcon()
+        {
+            ProjectInfo created = new ProjectInfo();
+            created.Action.Id = 900;
+            created.ShowFlag = 0x12;
+            created.IconFile = Path.Combine(folder, "icon.png");
+            string plg = Path.Combine(folder, "watch.plg");
+            created.Save(plg);
+
+            ProjectInfo loaded = new ProjectInfo(plg, false);
+            Assert.Equal(900, loaded.Action.Id);
+            Assert.Equal(0x12, loaded.ShowFlag);
+            Assert.Equal(created.IconFile, loaded.IconFile);
+            // Action 900 with no registry entry to find it counts as not installed.
+            Assert.False(loaded.IsActionValid);
+        }
+
+        [Fact]
+        public void RunProjectHandsOnAndDeletesTheFilesOfBothStreams()
+        {
+            MakePages(Path.Combine(folder, "feed"), 2);
+            ProjectInfo project = new ProjectInfo();
+            project.DeleteFileAfterSent = true;
+            // The driver's two streams come interleaved: page 0 is the first stream's, page 1 the second's.
+            project.ScanProfile.CustomDSData = "[ScanSettings]\nDualImage=1\n";
+            project.ScanProfile.SaveSettings = CreateSaveSetting(SaveFormat.JPEG, new FixedStringCharacterNamingItem("first", false));
+            project.ScanProfile.SaveSettings2 = CreateSaveSetting(SaveFormat.JPEG, new FixedStringCharacterNamingItem("second", false));
+            project.ScanProfile.SaveSettings2.TargetFolder = Path.Combine(folder, "saved2");
+
+            string feed = Environment.GetEnvironmentVariable("DEVICERUNNER_FEED");
+            Environment.SetEnvironmentVariable("DEVICERUNNER_FEED", Path.Combine(folder, "feed"));
+            try
+            {
+                ProjectManager manager = new ProjectManager(new DeviceManager().GetDeviceInfo("Virtual Scanner"));
+                Assert.Equal(ProjectResultCode.Success, manager.RunProject(IntPtr.Zero, project, null, null));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("DEVICERUNNER_FEED", feed);
+            }
+
+            // Both streams were saved into their folders, and both files were deleted after sending.
+            Assert.Empty(SavedFiles());
+            Assert.Empty(Directory.GetFiles(Path.Combine(folder, "saved2")));
         }
 
         [Fact]
@@ -195,6 +247,18 @@ namespace DocumentCapture.Tests
             }
             Assert.Equal(new[] { "scan.png", "scan_0001.png", "scan_0002.png" }, SavedFiles());
             Assert.False(File.Exists(".png"));
+
+            // A page whose file cannot be written, here because a folder has its name, is not listed as saved.
+            Directory.CreateDirectory(Path.Combine(setting.TargetFolder, "taken.png"));
+            setting.FileNamingScheme = new FileNamingScheme();
+            setting.FileNamingScheme.Add(new FixedStringCharacterNamingItem("taken", false));
+            using (InnerImageDB db = new InnerImageDB(MakePages(Path.Combine(folder, "pages"), 1)))
+            {
+                FileEncodeManager manager = new FileEncodeManager();
+                manager.AddSourceFile(db.GetImageReader(0));
+                manager.Save(setting, () => FileNameCreationMode.Overwrite);
+                Assert.Empty(manager.ResultFiles);
+            }
         }
 
         [Fact]

@@ -179,6 +179,12 @@ namespace DocumentCapture.Tests
                 Assert.IsType<StatusStrip>(form.Controls["statusStrip1"]);
                 Assert.True(FindItem(form, "scanToolStrip", "scanToolStripButton").Enabled);
                 Assert.Equal(Scanner, GetProjectManager(form).Device.DriverInfo.Name);
+
+                // A /T: scanner that is not there is ignored, as start-up does with it.
+                ProjectManager kept = GetProjectManager(form);
+                typeof(MainForm).GetMethod("LoadDeviceSettings", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(string) }, null)
+                    .Invoke(form, new object[] { "Gone Scanner" });
+                Assert.Same(kept, GetProjectManager(form));
             }
         }
 
@@ -409,6 +415,15 @@ namespace DocumentCapture.Tests
             new ImageLoader(database, new FileNames()).LoadImages(param, null, new DoWorkEventArgs(null));
 
             Assert.Equal(Enumerable.Range(101, 10).ToArray(), Enumerable.Range(0, database.ItemCount).Select(i => database.GetImageSize(i).Width).ToArray());
+
+            // Files inserted at a page go there in name order.
+            MakeImage(folder, "g1.png", 201, 50);
+            MakeImage(folder, "g2.png", 202, 50);
+            param.Operation = FileLoadOperation.Insert;
+            param.InsertPosition = 1;
+            param.Files = new[] { Path.Combine(folder, "g2.png"), Path.Combine(folder, "g1.png") };
+            new ImageLoader(database, new FileNames()).LoadImages(param, null, new DoWorkEventArgs(null));
+            Assert.Equal(new[] { 101, 201, 202, 102 }, Enumerable.Range(0, 4).Select(i => database.GetImageSize(i).Width).ToArray());
         }
     }
 }

@@ -133,8 +133,7 @@ namespace DocumentCapture
     /// <param name="fileName">保存する先になるファイル名</param>
     public void Save(string fileName)
     {
-      // A new empty document is used instead of loading the file, so keys that SaveProperties does
-      // not write are lost from the saved file.
+      // A new empty document is used: SaveProperties writes every key that is loaded.
       var doc = new IniDocument();
 
       // ProjectFile has to be set first, because SupportDataDirectory throws
@@ -172,9 +171,7 @@ namespace DocumentCapture
     {
       document.SetValueAsInt(LaunchKey, "ProjectID", Id);
       document.SetValueAsString(LaunchKey, "ProjectUid", Uid.ToString());
-      // When Action is not null, ActionID is overwritten below with NoActionId. This line has
-      // effect only if Action is null, and in that case Action.Id throws first.
-      document.SetValueAsInt(LaunchKey, "ActionID", Action.Id);
+      document.SetValueAsInt(LaunchKey, "ActionID", Action != null ? Action.Id : NoActionId);
       document.SetValueAsString(LaunchKey, "ProjectType", ProjectUtility.CreateHexString(ProjectTypeMask));
       document.SetValueAsString(LaunchKey, "ProjectVersion", "3.0");
       document.SetValueAsString(EventLaunchKey, "ProjectAppName", String.Empty);
@@ -183,9 +180,6 @@ namespace DocumentCapture
       {
         document.SetValueAsString(EventLaunchKey, "ExtActionUid", Action.Uid.ToString());
         document.SetValueAsString(EventLaunchKey, "ExtActionTypeId", Action.TypeId.ToString());
-        // Any external action is stored by its Uid and TypeId, so the numeric ActionID is set to
-        // -1.
-        document.SetValueAsInt(LaunchKey, "ActionID", NoActionId);
       }
 
     }
@@ -449,6 +443,8 @@ namespace DocumentCapture
 
       document.SetValueAsInt(LaunchKey, "OrderHint", OrderHint);
       document.SetValueAsInt(LaunchKey, "DeleteFileAfterSent", DeleteFileAfterSent ? 1 : 0);
+      document.SetValueAsString(LaunchKey, "Show", ProjectUtility.CreateHexString(ShowFlag));
+      document.SetValueAsString(LaunchKey, "Icon", IconFile);
       document.SetValueAsString(EventLaunchKey, "Reg", AppRegKey);
       document.SetValueAsString(EventLaunchKey, "Path", AppExeName);
       document.SetValueAsString(EventLaunchKey, "Option", CmdOption);
@@ -489,6 +485,10 @@ namespace DocumentCapture
       }
       catch (System.Security.SecurityException)
       {
+      }
+      catch (ArgumentException)
+      {
+        // An empty key or one without a valid registry root counts as not installed.
       }
 
       return false;

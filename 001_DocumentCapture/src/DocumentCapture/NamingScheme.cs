@@ -341,13 +341,13 @@ namespace DocumentCapture
         /// <returns>文字列</returns>
         public override string ToString()
         {
-            // The date part is formatted before dateTime is refreshed. With UseCurrentTime set,
-            // the time part and later calls use the new time.
-            string date = GetDateString();
+            // With UseCurrentTime set, dateTime is refreshed first, so the date and time parts
+            // both come from the current time.
             if (UseCurrentTime)
             {
                 this.dateTime = DateTime.Now;
             }
+            string date = GetDateString();
             // TimeFormat.None gives only the date, for example "20240102". Otherwise the date and
             // time are joined with a hyphen, as in "20240102-153005".
             if (this.TimeFormat == TimeFormat.None) return date;

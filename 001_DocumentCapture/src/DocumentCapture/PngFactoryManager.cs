@@ -159,17 +159,18 @@ namespace DocumentCapture
 
                 public void Dispose()
                 {
+                    // A failed save is thrown on to the caller; the bitmap is released either way.
                     try
                     {
                         bmp.Save(fileName, format);
-                        bmp.Dispose();
                     }
-                    catch
+                    finally
                     {
-                    }
+                        bmp.Dispose();
 
-                    // After this, any further WriteLine or property access on the writer throws.
-                    bmp = null;
+                        // After this, any further WriteLine or property access on the writer throws.
+                        bmp = null;
+                    }
                 }
 
                 #endregion

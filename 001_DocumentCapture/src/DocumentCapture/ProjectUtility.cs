@@ -193,7 +193,7 @@ namespace DocumentCapture
                 return path;
             }
 
-            if (!File.Exists (path))
+            if (!File.Exists (path) && !Directory.Exists (path))
             {
                 try
                 {

@@ -31,6 +31,8 @@ namespace DocumentCaptureCore
             {
                 lastRequestedImageIndex = i;
                 if (bmp != null) bmp.Dispose();
+                // Cleared first, so a load that throws leaves nothing cached for this index.
+                bmp = null;
                 // A Bitmap built from a file keeps that file open until it is disposed.
                 bmp = new Bitmap(files[i]);
             }

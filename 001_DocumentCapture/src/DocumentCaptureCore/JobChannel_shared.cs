@@ -273,10 +273,12 @@ namespace DocumentCaptureCore
             // クライアントチャンネルを登録
             try
             {
-                // A new client channel is registered on each call. Dispose unregisters only the
-                // last one.
-                clientChannel = new IpcClientChannel();
-                ChannelServices.RegisterChannel(clientChannel, Type.GetType("Mono.Runtime") == null); // Mono: true throws "not securable"
+                // The client channel is registered on the first call only; Dispose unregisters it.
+                if (clientChannel == null)
+                {
+                    clientChannel = new IpcClientChannel();
+                    ChannelServices.RegisterChannel(clientChannel, Type.GetType("Mono.Runtime") == null); // Mono: true throws "not securable"
+                }
                 WellKnownClientTypeEntry entry = RemotingConfiguration.IsWellKnownClientType(typeof(JobChannel));
                 // The client type is registered once per AppDomain. After that, a different
                 // portName does not change the URL that new JobChannel() connects to.

@@ -42,12 +42,11 @@ namespace DocumentCaptureCore
                     // The relative directory is what remains of the file's folder after the save
                     // folder and one separator. For example, save folder C:\Scans and file
                     // C:\Scans\A\B\x.pdf give "A\B".
-                    string saveFolder = setting.GetSaveFolder();
+                    // A trailing separator (a drive root such as C:\) is dropped, so the one
+                    // separator skipped below is the one after the save folder.
+                    string saveFolder = setting.GetSaveFolder().TrimEnd(Path.DirectorySeparatorChar);
                     string resultDir = Path.GetDirectoryName(path);
-                    // This is a plain substring test, not a prefix test, so a save folder that
-                    // appears anywhere inside the result path passes. The Substring below assumes
-                    // it sits at the start.
-                    if (resultDir.Contains(saveFolder))
+                    if (resultDir.StartsWith(saveFolder, StringComparison.Ordinal))
                     {
                         string relativeDir = String.Empty;
                         // When the file sits directly in the save folder, the lengths are equal
@@ -191,8 +190,7 @@ namespace DocumentCaptureCore
                         SetBlankPage(imageDb2, blankPageSkip);
                     }
 
-                    // GetResultCode maps zero files from the first stream to ErrorNoDocument. In
-                    // dual mode, the files of the second stream are never counted.
+                    // GetResultCode maps zero files from both streams to ErrorNoDocument.
                     resultCode = GetResultCode(ProcessDualFileStream(
                         device,
                         projectInfo,
@@ -455,13 +453,13 @@ namespace DocumentCaptureCore
             {
                 saveProgressHandler = progressCallback.SaveProgressChangedEvent;
             }
-            // Only the first stream's encode manager is kept, so only its files reach the action
-            // and the deletion below. Stream numbers 0 and 1 keep the registry keys of the two
-            // saves apart.
+            // The files of both streams reach the action and the deletion below. Stream numbers 0
+            // and 1 keep the registry keys of the two saves apart.
             encodeManager = DoSave(device.ModelId, pi.Id, pi.ScanProfile.SaveSettings, saveProgressHandler, imageDb1, fileNameRequiredDelegate, 0);
-            DoSave(device.ModelId, pi.Id, pi.ScanProfile.SaveSettings2, saveProgressHandler, imageDb2, fileNameRequiredDelegate, 1);
+            FileEncodeManager encodeManager2 = DoSave(device.ModelId, pi.Id, pi.ScanProfile.SaveSettings2, saveProgressHandler, imageDb2, fileNameRequiredDelegate, 1);
 
             List<TargetFileInfo> resultFileList = CreateTargetFileInfo(encodeManager, pi.ScanProfile.SaveSettings);
+            resultFileList.AddRange(CreateTargetFileInfo(encodeManager2, pi.ScanProfile.SaveSettings2));
 
             // action
 

@@ -116,12 +116,12 @@ namespace DocumentCaptureCore
                         }
                     }
 
-                    if (_progressChanged != null)
+                    ProgressChangedEventHandler progressChanged = _progressChanged;
+                    if (progressChanged != null)
                     {
-                        // Progress is reported after each file as the percent done before it: 0,
-                        // 25, 50, 75 for four files, never 100. UserState is the written file
-                        // name.
-                        _progressChanged.Invoke(null, new ProgressChangedEventArgs(i * 100 / files.Count, name));
+                        // Progress is reported after each file as the percent done with it: 25,
+                        // 50, 75, 100 for four files. UserState is the written file name.
+                        progressChanged.Invoke(null, new ProgressChangedEventArgs((i + 1) * 100 / files.Count, name));
                     }
                     // A file whose write throws is skipped, not recorded, and saving goes on with
                     // the next.

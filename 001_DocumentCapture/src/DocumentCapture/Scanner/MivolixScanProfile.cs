@@ -552,10 +552,12 @@ namespace DocumentCapture.Scanner
                     return PaperSize.Legal;
                 case MivolixScanPaperSize.Letter:
                     return PaperSize.Letter;
+                case MivolixScanPaperSize.MaxSize:
+                    return PaperSize.MaxSize;
                 default:
-					// Sizes with no application equivalent, such as A8, MaxSize or the post card
-					// size, read back as UserDefined. A reload therefore does not return the size
-					// that was written.
+					// Sizes with no application equivalent, such as A8 or the post card size,
+					// read back as UserDefined. A reload therefore does not return the size that
+					// was written.
 					return PaperSize.UserDefined;
             }
         }

@@ -28,17 +28,18 @@ namespace Mivolix.Action
         {
             //XMLの名前終了、要素の終了、ファイルの終了を対応させます。
             int depth = reader.Depth;
+            // An empty element (<name/>) has no children and no end tag.
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
             reader.Read();
             for (; ; )
             {
-                // A handler must advance the reader past its element, or the loop repeats on the
-                // same node.
-                if (readerDictionary.ContainsKey(reader.Name) == true)
-                    readerDictionary[reader.Name]();
-                else
-                    SerializationUtility.SkipElement(reader);
-
-                // Stops without consuming an end tag when input runs out.
+                // The end is checked before each child, so an element with no children
+                // (<name></name>) ends at once. Stops without consuming an end tag when input runs
+                // out.
                 if (reader.EOF == true)
                     return;
                 // Ends only on the matching end tag at the starting depth, so nested elements with
@@ -47,6 +48,13 @@ namespace Mivolix.Action
                     reader.NodeType == XmlNodeType.EndElement &&
                     reader.Name.Equals(elementName) == true)
                     break;
+
+                // A handler must advance the reader past its element, or the loop repeats on the
+                // same node.
+                if (readerDictionary.ContainsKey(reader.Name) == true)
+                    readerDictionary[reader.Name]();
+                else
+                    SerializationUtility.SkipElement(reader);
             }
 
             reader.ReadEndElement();

@@ -131,7 +131,7 @@ namespace Mivolix.Action.Print
                 // Moves to the next frame or page of the current file, and moves to the next file
                 // only when the current one has none left. This runs in finally so the position
                 // always advances, even after an error.
-                if (!this.renderFiles[this.printedIndex].NextImage())
+                if (this.printedIndex < this.renderFiles.Count && !this.renderFiles[this.printedIndex].NextImage())
                 {
                     this.printedIndex++;
                 }
@@ -292,36 +292,40 @@ namespace Mivolix.Action.Print
                         return;
                     }
 
-                    // 印刷設定画面を最前面に表示させます。
-                    PropertyInfo prop = t.GetProperty("TopMost");
-                    prop.SetValue(ins, true, null);
-
-                    MethodInfo methodSD = t.GetMethod("ShowDialog", Type.EmptyTypes);
-                    if (methodSD == null)
+                    // The form is disposed once it has been shown, whatever the outcome.
+                    using (ins as IDisposable)
                     {
-                        return;
+                        // 印刷設定画面を最前面に表示させます。
+                        PropertyInfo prop = t.GetProperty("TopMost");
+                        prop.SetValue(ins, true, null);
+
+                        MethodInfo methodSD = t.GetMethod("ShowDialog", Type.EmptyTypes);
+                        if (methodSD == null)
+                        {
+                            return;
+                        }
+
+                        // 印刷部数の設定
+                        PropertyInfo propCopies = t.GetProperty("Copies");
+                        propCopies.SetValue(ins, this.Copies, null);
+
+                        // 印刷設定の設定
+                        PropertyInfo propPrtName = t.GetProperty("PrinterName");
+                        propPrtName.SetValue(ins, this.Name, null);
+
+                        int result = (int)methodSD.Invoke(ins, null);
+                        // 1 is the value of DialogResult.OK.
+                        if (result == 1)
+                        {
+                            // OKボタンでアクションを継続
+                            this.Copies = (int)propCopies.GetValue(ins, null);
+                        }
+                        else
+                        {
+                            // キャンセルボタン押下 or 閉じるボタン押下でアクションを終了
+                            throw new ActionException(PrintAction.Properties.Resources.Message_Error_Cancelled);
+                         }
                     }
-
-                    // 印刷部数の設定
-                    PropertyInfo propCopies = t.GetProperty("Copies");
-                    propCopies.SetValue(ins, this.Copies, null);
-
-                    // 印刷設定の設定
-                    PropertyInfo propPrtName = t.GetProperty("PrinterName");
-                    propPrtName.SetValue(ins, this.Name, null);
-
-                    int result = (int)methodSD.Invoke(ins, null);
-                    // 1 is the value of DialogResult.OK.
-                    if (result == 1)
-                    {
-                        // OKボタンでアクションを継続
-                        this.Copies = (int)propCopies.GetValue(ins, null);
-                    }
-                    else
-                    {
-                        // キャンセルボタン押下 or 閉じるボタン押下でアクションを終了
-                        throw new ActionException(PrintAction.Properties.Resources.Message_Error_Cancelled);
-                     }
                 }
             }
             catch (IOException)
@@ -364,6 +368,8 @@ namespace Mivolix.Action.Print
 
                 this.ValidatePrinter();
 
+                // Removed first, so a repeated run does not subscribe the handler twice.
+                this.printDocument.PrintPage -= new PrintPageEventHandler(this.pd_PrintPage);
                 this.printDocument.PrintPage += new PrintPageEventHandler(this.pd_PrintPage);
                 this.printDocument.PrinterSettings.PrinterName = this.Name;
                 this.printDocument.DocumentName = this.Name;
