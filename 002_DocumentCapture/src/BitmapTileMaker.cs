@@ -15,7 +15,7 @@ namespace DocumentCapture
     /// </summary>
     internal static class BitmapTileMaker
     {
-        const int TileSize = 1024;
+        internal const int TileSize = 1024;
 
         /// <summary>
         /// Reads the 24-bit reader from its current line, which must be the first. The key of a

@@ -36,6 +36,6 @@ namespace DocumentCapture
 
         event ProgressChangedEventHandler ProgressChanged;
 
-        bool IsCompletetionRequired { get; }
+        bool IsCompletionRequired { get; }
     } // end of interface IBitmapEffect
 }

@@ -6,7 +6,7 @@ namespace DocumentCapture
 {
     public partial class RotationControl : EffectControl
     {
-        private EventHandler eh;
+        private EventHandler valueChanged;
 
         public RotationControl()
         {
@@ -67,50 +67,50 @@ namespace DocumentCapture
         }
 
         /// <summary>
-        /// Handlers are kept in eh and raised with this control as sender.
+        /// Handlers are kept in valueChanged and raised with this control as sender.
         /// </summary>
-        public event EventHandler ValueChaged
+        public event EventHandler ValueChanged
         {
-            add { eh = (EventHandler)Delegate.Combine(eh, value); }
-            remove { eh = (EventHandler)Delegate.Remove(eh, value); }
+            add { valueChanged = (EventHandler)Delegate.Combine(valueChanged, value); }
+            remove { valueChanged = (EventHandler)Delegate.Remove(valueChanged, value); }
         }
 
         #region Events
 
         /// <summary>
-        /// Checking one button clears the others, so each change raises ValueChaged twice: once for
+        /// Checking one button clears the others, so each change raises ValueChanged twice: once for
         /// the cleared button and once for the checked one. Listeners should read Angle rather than
         /// count calls.
         /// </summary>
         private void noRotRadio_CheckedChanged(object sender, EventArgs e)
         {
-            if (eh != null)
+            if (valueChanged != null)
             {
-                eh(this, System.EventArgs.Empty);
+                valueChanged(this, System.EventArgs.Empty);
             }
         }
 
         private void clockwiseRadio_CheckedChanged(object sender, EventArgs e)
         {
-            if (eh != null)
+            if (valueChanged != null)
             {
-                eh(this, System.EventArgs.Empty);
+                valueChanged(this, System.EventArgs.Empty);
             }
         }
 
         private void ccwRadio_CheckedChanged(object sender, EventArgs e)
         {
-            if (eh != null)
+            if (valueChanged != null)
             {
-                eh(this, System.EventArgs.Empty);
+                valueChanged(this, System.EventArgs.Empty);
             }
         }
 
         private void invRadio_CheckedChanged(object sender, EventArgs e)
         {
-            if (eh != null)
+            if (valueChanged != null)
             {
-                eh(this, System.EventArgs.Empty);
+                valueChanged(this, System.EventArgs.Empty);
             }
         }
 

@@ -128,10 +128,10 @@ namespace DocumentCapture
                 foreach (string file in tileInfo.Values)
                 {
                     // Read through memory, so the tile file is not held open and can be saved over.
-                    using (Bitmap bit = new Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(file))))
+                    using (Bitmap tile = new Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(file))))
                     {
-                        bit.RotateFlip(RotateFlipType.Rotate270FlipNone);
-                        bit.Save(file);
+                        tile.RotateFlip(RotateFlipType.Rotate270FlipNone);
+                        tile.Save(file);
                     }
                     count++;
                     // Tile turning reports 10 to 50 percent, and the write phase goes on from 50.
@@ -151,15 +151,15 @@ namespace DocumentCapture
                 {
                     // Each output line holds one tile from every source tile row, side by side. A
                     // 2500-line page gives (2500 + 1023) / 1024 = 3.
-                    int xTileCount = (reader.Height + 1024 - 1) / 1024;
-                    Bitmap[] bitmaps = new Bitmap[xTileCount];
+                    int tileRows = (reader.Height + BitmapTileMaker.TileSize - 1) / BitmapTileMaker.TileSize;
+                    Bitmap[] bitmaps = new Bitmap[tileRows];
                     try
                     {
-                        WriteCCWTile(reader, tileInfo, writer, xTileCount, bitmaps);
+                        WriteCCWTile(reader, tileInfo, writer, tileRows, bitmaps);
                     }
                     finally
                     {
-                        DeleteBitmap(xTileCount, bitmaps);
+                        DeleteBitmap(tileRows, bitmaps);
                     }
                 }
                 finally
@@ -184,31 +184,28 @@ namespace DocumentCapture
         /// column. So each tile row starts at its last tile and walks left.
         /// </summary>
         private void WriteCCWTile(IImageReader reader,
-            Dictionary<int, string> tileInfo, IImageWriter writer, int xTile, Bitmap[] bitmaps)
+            Dictionary<int, string> tileInfo, IImageWriter writer, int tileRows, Bitmap[] bitmaps)
         {
-            // Here xTileCount is tiles per source tile row, while xTile is the number of tile
-            // rows.
-            int xTileCount = (reader.Width + 1024 - 1) / 1024;
+            int tileColumns = (reader.Width + BitmapTileMaker.TileSize - 1) / BitmapTileMaker.TileSize;
             int width = reader.Width;
             int height = reader.Height;
             // One output line is reader.Height pixels of 3 bytes each. Allowing 4 bytes per pixel
             // leaves room for row padding.
             byte[] buf = new byte[height * 4];
-            int[] nextTile = new int[xTile];
-            for (int i = 0; i < xTile; i++)
+            int[] nextTile = new int[tileRows];
+            for (int i = 0; i < tileRows; i++)
             {
-                nextTile[i] = i * xTileCount + xTileCount - 1;
+                nextTile[i] = i * tileColumns + tileColumns - 1;
             }
             int nextLine = 0;
             int tileLine = 0;
             for (int x = 0; x < width; x++)
             {
-                int xt = x / 1024;
                 // When the loaded tiles run out of lines, each slot disposes its tile and loads
                 // the next one from its tile row.
                 if (x == 0 || nextLine == x)
                 {
-                    for (int i = 0; i < xTile; i++)
+                    for (int i = 0; i < tileRows; i++)
                     {
                         if (bitmaps[i] != null)
                         {
@@ -223,7 +220,7 @@ namespace DocumentCapture
                     nextLine += bitmaps[0].Height;
                     tileLine = 0;
                 }
-                GetLineData(xTile, buf, bitmaps, tileLine);
+                GetLineData(tileRows, buf, bitmaps, tileLine);
                 tileLine++;
                 writer.WriteLine(buf);
                 int progress = 50 + x * 50 / width;
@@ -237,9 +234,9 @@ namespace DocumentCapture
         /// <summary>
         /// Disposes and clears whatever tiles are still loaded when stitching ends.
         /// </summary>
-        private static void DeleteBitmap(int xTile, Bitmap[] bitmaps)
+        private static void DeleteBitmap(int tileRows, Bitmap[] bitmaps)
         {
-            for (int i = 0; i < xTile; i++)
+            for (int i = 0; i < tileRows; i++)
             {
                 if (bitmaps[i] != null)
                 {
@@ -274,12 +271,12 @@ namespace DocumentCapture
                     for (int y = 0; y < height; y++)
                     {
                         reader.ReadLine(buf);
-                        long ddr = src.ToInt64();
+                        long baseAddress = src.ToInt64();
                         for (int x = 0; x < width; x++)
                         {
                             // Source pixel (x, y) lands in output line width - x - 1 at column y,
                             // so the rightmost source column becomes the top line.
-                            long dstAddress = ddr + (width - x - 1) * stride + y * 3;
+                            long dstAddress = baseAddress + (width - x - 1) * stride + y * 3;
                             IntPtr dst = new IntPtr(dstAddress);
                             System.Runtime.InteropServices.Marshal.Copy(buf, x * 3, dst, 3);
                         }
@@ -337,12 +334,12 @@ namespace DocumentCapture
                     for (int y = 0; y < height; y++)
                     {
                         reader.ReadLine(buf);
-                        long ddr = src.ToInt64();
+                        long baseAddress = src.ToInt64();
                         for (int x = 0; x < width; x++)
                         {
                             // Source pixel (x, y) lands in output line x at column height - y - 1,
                             // so the bottom source line becomes the leftmost output column.
-                            long dstAddress = ddr + x * stride + (height - y - 1) * 3;
+                            long dstAddress = baseAddress + x * stride + (height - y - 1) * 3;
                             IntPtr dst = new IntPtr(dstAddress);
                             System.Runtime.InteropServices.Marshal.Copy(buf, x * 3, dst, 3);
                         }
@@ -397,10 +394,10 @@ namespace DocumentCapture
                 foreach (string file in tileInfo.Values)
                 {
                     // Read through memory, so the tile file is not held open and can be saved over.
-                    using (Bitmap bit = new Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(file))))
+                    using (Bitmap tile = new Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(file))))
                     {
-                        bit.RotateFlip(RotateFlipType.Rotate90FlipNone);
-                        bit.Save(file);
+                        tile.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                        tile.Save(file);
                     }
                     count++;
                     int progress = 10 + count * 40 / tileInfo.Values.Count;
@@ -413,15 +410,15 @@ namespace DocumentCapture
                     reader.HorizontalResolution, reader.VerticalResolution, reader.Palette);
                 try
                 {
-                    int xTileCount = (reader.Height + 1024 - 1) / 1024;
-                    Bitmap[] bitmaps = new Bitmap[xTileCount];
+                    int tileRows = (reader.Height + BitmapTileMaker.TileSize - 1) / BitmapTileMaker.TileSize;
+                    Bitmap[] bitmaps = new Bitmap[tileRows];
                     try
                     {
-                        WriteClockwiseTile(reader, tileInfo, writer, xTileCount, bitmaps);
+                        WriteClockwiseTile(reader, tileInfo, writer, tileRows, bitmaps);
                     }
                     finally
                     {
-                        DeleteBitmap(xTileCount, bitmaps);
+                        DeleteBitmap(tileRows, bitmaps);
                     }
                 }
                 finally
@@ -441,30 +438,27 @@ namespace DocumentCapture
         /// <summary>
         /// For a clockwise turn, the first output line comes from the leftmost source column, with
         /// the bottom tile row at its left end. So slot i starts at the first tile of tile row
-        /// xTile - i - 1 and walks right.
+        /// tileRows - i - 1 and walks right.
         /// </summary>
         private void WriteClockwiseTile(IImageReader reader,
-            Dictionary<int, string> tileInfo, IImageWriter writer, int xTile, Bitmap[] bitmaps)
+            Dictionary<int, string> tileInfo, IImageWriter writer, int tileRows, Bitmap[] bitmaps)
         {
-            int xTileCount = (reader.Width + 1024 - 1) / 1024;
+            int tileColumns = (reader.Width + BitmapTileMaker.TileSize - 1) / BitmapTileMaker.TileSize;
             int width = reader.Width;
             int height = reader.Height;
             byte[] buf = new byte[height * 4];
             int nextLine = 0;
             int tileLine = 0;
-            int[] nextTile = new int[xTile];
-            for (int i = 0; i < xTile; i++)
+            int[] nextTile = new int[tileRows];
+            for (int i = 0; i < tileRows; i++)
             {
-                nextTile[i] = (xTile - i - 1) * xTileCount;
+                nextTile[i] = (tileRows - i - 1) * tileColumns;
             }
             for (int x = 0; x < width; x++)
             {
-                int xt = x / 1024;
-                int xst = x / 1024 * 1024;
-                int xend = Math.Min(width, xst + 1024);
                 if (x == 0 || nextLine == x)
                 {
-                    for (int i = 0; i < xTile; i++)
+                    for (int i = 0; i < tileRows; i++)
                     {
                         if (bitmaps[i] != null)
                         {
@@ -477,7 +471,7 @@ namespace DocumentCapture
                     nextLine += bitmaps[0].Height;
                     tileLine = 0;
                 }
-                GetLineData(xTile, buf, bitmaps, tileLine);
+                GetLineData(tileRows, buf, bitmaps, tileLine);
                 writer.WriteLine(buf);
                 tileLine++;
                 int progress = 50 + x * 50 / width;
@@ -493,10 +487,10 @@ namespace DocumentCapture
         /// LockBits requests 24 bits per pixel, so each tile gives width * 3 bytes whatever format
         /// it is stored in.
         /// </summary>
-        private static void GetLineData(int xTile, byte[] buf, Bitmap[] bitmaps, int line)
+        private static void GetLineData(int tileRows, byte[] buf, Bitmap[] bitmaps, int line)
         {
             int pos = 0;
-            for (int i = 0; i < xTile; i++)
+            for (int i = 0; i < tileRows; i++)
             {
                 BitmapData data = null;
                 try
@@ -592,8 +586,8 @@ namespace DocumentCapture
                         reader.ReadLine(buf);
                         // Source line y goes to output line height - y - 1. Each line is reversed
                         // pixel by pixel before it is stored.
-                        long ddr = src.ToInt64() + (height - y - 1) * stride;
-                        IntPtr dst = new IntPtr(ddr);
+                        long lineAddress = src.ToInt64() + (height - y - 1) * stride;
+                        IntPtr dst = new IntPtr(lineAddress);
                         // Swaps 3-byte pixels from both ends toward the middle. With an odd width,
                         // the middle pixel stays where it is.
                         for (int x = 0; x < width / 2; x++)
@@ -621,9 +615,9 @@ namespace DocumentCapture
                     {
                         for (int y = 0; y < height; y++)
                         {
-                            long srcPtr = src.ToInt64() + y * stride;
-                            IntPtr pchar = new IntPtr(srcPtr);
-                            System.Runtime.InteropServices.Marshal.Copy(pchar, buf, 0, stride);
+                            long pos = src.ToInt64() + y * stride;
+                            IntPtr line = new IntPtr(pos);
+                            System.Runtime.InteropServices.Marshal.Copy(line, buf, 0, stride);
                             writer.WriteLine(buf);
                             if (ProgressChanged != null)
                             {
@@ -764,7 +758,7 @@ namespace DocumentCapture
         public string Name { get { return Properties.Resources.String_Rotation; } }
 
         /// <summary>完了を待たないといけないか</summary>
-        public bool IsCompletetionRequired { get { return false; } }
+        public bool IsCompletionRequired { get { return false; } }
 
         /// <summary>
         /// Dispose
@@ -783,18 +777,18 @@ namespace DocumentCapture
         /// <returns>UI</returns>
         public EffectControl CreateControl()
         {
-            RotationControl cnt = new RotationControl();
+            RotationControl rotationControl = new RotationControl();
             // The handler casts sender back to RotationControl, so it must only be attached to
             // such controls.
-            cnt.ValueChaged += new EventHandler(cnt_ValueChaged);
-            return cnt;
+            rotationControl.ValueChanged += new EventHandler(rotationControl_ValueChanged);
+            return rotationControl;
         }
 
-        void cnt_ValueChaged(object sender, EventArgs e)
+        void rotationControl_ValueChanged(object sender, EventArgs e)
         {
-            RotationControl help = (RotationControl)sender;
+            RotationControl control = (RotationControl)sender;
             // Angle is set before Update is raised, so handlers already see the new value.
-            Angle = help.Angle;
+            Angle = control.Angle;
             this.Update(this, EventArgs.Empty);
         }
 
@@ -807,14 +801,14 @@ namespace DocumentCapture
             // null control changes nothing.
             if (control != null)
             {
-                RotationControl cnt = (RotationControl)control;
+                RotationControl rotationControl = (RotationControl)control;
                 if (paramDict.ContainsKey(imageId))
                 {
-                    cnt.Angle = paramDict[imageId];
+                    rotationControl.Angle = paramDict[imageId];
                 }
                 else
                 {
-                    cnt.Angle = RotationEffectAngle.None;
+                    rotationControl.Angle = RotationEffectAngle.None;
                 }
             }
         }
@@ -826,10 +820,10 @@ namespace DocumentCapture
         {
             if (control != null)
             {
-                RotationControl cnt = (RotationControl)control;
+                RotationControl rotationControl = (RotationControl)control;
                 // Stores the control's angle for this image, replacing any earlier value, so
                 // OnBeginProcess can restore it.
-                paramDict[imageId] = cnt.Angle;
+                paramDict[imageId] = rotationControl.Angle;
             }
         }
 

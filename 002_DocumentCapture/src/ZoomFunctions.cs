@@ -40,8 +40,8 @@ namespace DocumentCapture {
             if (imageInfo.DpiX <= 0 || imageInfo.DpiY <= 0) return imageInfo.Size;
 
             // 1200 px at 300 dpi on a 96 dpi screen at zoom 1 draws 384 px wide.
-            float width = (float)((((float)screenInfo.DpiX) * imageInfo.Size.Width) * PageZoom / imageInfo.DpiX);
-            float height = (float)((((float)screenInfo.DpiY) * imageInfo.Size.Height) * PageZoom / imageInfo.DpiY);
+            float width = (float)((screenInfo.DpiX * imageInfo.Size.Width) * PageZoom / imageInfo.DpiX);
+            float height = (float)((screenInfo.DpiY * imageInfo.Size.Height) * PageZoom / imageInfo.DpiY);
             return new System.Drawing.Size((int)width, (int)height);
         }
     }
@@ -53,12 +53,11 @@ namespace DocumentCapture {
         public double GetZoomRatio(ImageInfo screenInfo, ImageInfo imageInfo, PageViewStyle pageViewStyle)
         {
             // Without a valid image dpi the pixel size stands for the actual size, as in ActualSizeZoom.
-            double width1 = imageInfo.DpiX <= 0 ? imageInfo.Size.Width : (((float)screenInfo.DpiX) * imageInfo.Size.Width / imageInfo.DpiX);
-            double height1 = (((float)screenInfo.DpiY) * imageInfo.Size.Height / imageInfo.DpiY);
+            double actualWidth = imageInfo.DpiX <= 0 ? imageInfo.Size.Width : (screenInfo.DpiX * imageInfo.Size.Width / imageInfo.DpiX);
             
-            System.Drawing.Size s = CalcDrawSize(screenInfo, imageInfo, pageViewStyle);
+            System.Drawing.Size drawSize = CalcDrawSize(screenInfo, imageInfo, pageViewStyle);
 
-            return s.Width / width1;
+            return drawSize.Width / actualWidth;
         }
 
         /// <summary>
@@ -66,39 +65,39 @@ namespace DocumentCapture {
         /// </summary>
         public System.Drawing.Size CalcDrawSize(ImageInfo screenInfo, ImageInfo imageInfo, PageViewStyle pageViewStyle)
         {
-            System.Drawing.Size size1 = screenInfo.Size;
-            System.Drawing.Size size2 = imageInfo.Size;
+            System.Drawing.Size viewSize = screenInfo.Size;
+            System.Drawing.Size imageSize = imageInfo.Size;
             
-            size1.Width = Math.Max(1, size1.Width - PagePresentationManager.PageItemMargin * 2);
-            size1.Height = Math.Max(1, size1.Height - PagePresentationManager.PageItemMargin * 2);
+            viewSize.Width = Math.Max(1, viewSize.Width - PagePresentationManager.PageItemMargin * 2);
+            viewSize.Height = Math.Max(1, viewSize.Height - PagePresentationManager.PageItemMargin * 2);
             switch (pageViewStyle)
             {
                 case PageViewStyle.TwoUp:
                 case PageViewStyle.TwoUpContinuous:
                 case PageViewStyle.FourUp:
                     // Two columns split the width after removing the centre gap.
-                    size1.Width = (size1.Width - PagePresentationManager.PageCenterMargin) / 2;
+                    viewSize.Width = (viewSize.Width - PagePresentationManager.PageCenterMargin) / 2;
                     break;
             }
             
             if (pageViewStyle == PageViewStyle.VerticalTwoUp || pageViewStyle == PageViewStyle.FourUp)
             {
                 // Two rows split the height the same way.
-                size1.Height = (size1.Height - PagePresentationManager.PageCenterMargin) / 2;
+                viewSize.Height = (viewSize.Height - PagePresentationManager.PageCenterMargin) / 2;
             }
 
-            double fkView = ((double)(size1.Height)) / ((double)(size1.Width));
-            double fkPage = ((double)(size2.Height)) / ((double)(size2.Width));
+            double viewAspect = ((double)(viewSize.Height)) / ((double)(viewSize.Width));
+            double pageAspect = ((double)(imageSize.Height)) / ((double)(imageSize.Width));
             
-            if (fkView > fkPage)//表示画面のほうがタテ長なら、横幅いっぱいのサイズ
+            if (viewAspect > pageAspect)//表示画面のほうがタテ長なら、横幅いっぱいのサイズ
             {
                 // Page 1000x2000 in a 400x1000 cell: height 800, width 400.
-                int wid = size2.Height * size1.Width / size2.Width;
-                return new System.Drawing.Size(size1.Width, wid);
+                int height = imageSize.Height * viewSize.Width / imageSize.Width;
+                return new System.Drawing.Size(viewSize.Width, height);
             }
             //else 表示画面のほうがヨコ長なら、縦幅いっぱいのサイズ
-            int hei = size2.Width * size1.Height / size2.Height;
-            return new System.Drawing.Size(hei, size1.Height);//結果的にイメージの短辺を切り捨てたサイズ
+            int width = imageSize.Width * viewSize.Height / imageSize.Height;
+            return new System.Drawing.Size(width, viewSize.Height);//結果的にイメージの短辺を切り捨てたサイズ
         }
     }
 
@@ -110,30 +109,29 @@ namespace DocumentCapture {
         public double GetZoomRatio(ImageInfo screenInfo, ImageInfo imageInfo, PageViewStyle pageViewStyle)
         {
             // Without a valid image dpi the pixel size stands for the actual size, as in ActualSizeZoom.
-            double width1 = imageInfo.DpiX <= 0 ? imageInfo.Size.Width : (((float)screenInfo.DpiX) * imageInfo.Size.Width / imageInfo.DpiX);
-            double height1 = (((float)screenInfo.DpiY) * imageInfo.Size.Height / imageInfo.DpiY);
+            double actualWidth = imageInfo.DpiX <= 0 ? imageInfo.Size.Width : (screenInfo.DpiX * imageInfo.Size.Width / imageInfo.DpiX);
 
-            System.Drawing.Size s = CalcDrawSize(screenInfo, imageInfo, pageViewStyle);
+            System.Drawing.Size drawSize = CalcDrawSize(screenInfo, imageInfo, pageViewStyle);
 
-            return s.Width / width1;
+            return drawSize.Width / actualWidth;
         }
 
         public System.Drawing.Size CalcDrawSize(ImageInfo screenInfo, ImageInfo imageInfo, PageViewStyle pageViewStyle)
         {
-            System.Drawing.Size size1 = screenInfo.Size;
-            System.Drawing.Size size2 = imageInfo.Size;
+            System.Drawing.Size viewSize = screenInfo.Size;
+            System.Drawing.Size imageSize = imageInfo.Size;
 
 
             if (pageViewStyle == PageViewStyle.VerticalTwoUp || pageViewStyle == PageViewStyle.FourUp)
             {
                 // With two rows, each page gets half the height left after margins and centre gap.
-                int wid2 = size2.Width * ((size1.Height - PagePresentationManager.PageItemMargin * 2 - PagePresentationManager.PageCenterMargin) / 2) / size2.Height;
-                return new System.Drawing.Size(wid2, (size1.Height - PagePresentationManager.PageItemMargin * 2 - PagePresentationManager.PageCenterMargin) / 2);
+                int width = imageSize.Width * ((viewSize.Height - PagePresentationManager.PageItemMargin * 2 - PagePresentationManager.PageCenterMargin) / 2) / imageSize.Height;
+                return new System.Drawing.Size(width, (viewSize.Height - PagePresentationManager.PageItemMargin * 2 - PagePresentationManager.PageCenterMargin) / 2);
             }
 
-            int wid = size2.Width * (size1.Height - PagePresentationManager.PageItemMargin * 2) / size2.Height;
+            int wid = imageSize.Width * (viewSize.Height - PagePresentationManager.PageItemMargin * 2) / imageSize.Height;
 
-            return new System.Drawing.Size(wid, size1.Height - PagePresentationManager.PageItemMargin * 2);//結果的にイメージの短辺を切り捨てたサイズ
+            return new System.Drawing.Size(wid, viewSize.Height - PagePresentationManager.PageItemMargin * 2);//結果的にイメージの短辺を切り捨てたサイズ
         }
     }
 
@@ -145,18 +143,17 @@ namespace DocumentCapture {
         public double GetZoomRatio(ImageInfo screenInfo, ImageInfo imageInfo, PageViewStyle pageViewStyle)
         {
             // Without a valid image dpi the pixel size stands for the actual size, as in ActualSizeZoom.
-            double width1 = imageInfo.DpiX <= 0 ? imageInfo.Size.Width : (((float)screenInfo.DpiX) * imageInfo.Size.Width / imageInfo.DpiX);
-            double height1 = (((float)screenInfo.DpiY) * imageInfo.Size.Height / imageInfo.DpiY);
+            double actualWidth = imageInfo.DpiX <= 0 ? imageInfo.Size.Width : (screenInfo.DpiX * imageInfo.Size.Width / imageInfo.DpiX);
 
-            System.Drawing.Size s = CalcDrawSize(screenInfo, imageInfo, pageViewStyle);
+            System.Drawing.Size drawSize = CalcDrawSize(screenInfo, imageInfo, pageViewStyle);
 
-            return s.Width / width1;
+            return drawSize.Width / actualWidth;
         }
 
         public System.Drawing.Size CalcDrawSize(ImageInfo screenInfo, ImageInfo imageInfo, PageViewStyle pageViewStyle)
         {
-            System.Drawing.Size size1 = screenInfo.Size;
-            System.Drawing.Size size2 = imageInfo.Size;
+            System.Drawing.Size viewSize = screenInfo.Size;
+            System.Drawing.Size imageSize = imageInfo.Size;
 
             switch (pageViewStyle)
             {
@@ -165,8 +162,8 @@ namespace DocumentCapture {
                 case PageViewStyle.VerticalTwoUp:
                     {
                         // Single-column layouts also subtract the centre gap from the width.
-                        int hei = size2.Height * (size1.Width - (PagePresentationManager.PageItemMargin * 2) - PagePresentationManager.PageCenterMargin) / size2.Width;
-                        return new System.Drawing.Size(size1.Width - PagePresentationManager.PageCenterMargin - PagePresentationManager.PageItemMargin*2, hei);
+                        int hei = imageSize.Height * (viewSize.Width - (PagePresentationManager.PageItemMargin * 2) - PagePresentationManager.PageCenterMargin) / imageSize.Width;
+                        return new System.Drawing.Size(viewSize.Width - PagePresentationManager.PageCenterMargin - PagePresentationManager.PageItemMargin*2, hei);
                     }
             }
 
@@ -177,8 +174,8 @@ namespace DocumentCapture {
                 case PageViewStyle.FourUp:
                     {
                         // 1000 px view: (1000 - 6 - 32) / 2 = 481 px per page.
-                        int hei = size2.Height * (size1.Width - PagePresentationManager.PageCenterMargin - PagePresentationManager.PageItemMargin * 2) / 2 / size2.Width;
-                        return new System.Drawing.Size((size1.Width - PagePresentationManager.PageCenterMargin - PagePresentationManager.PageItemMargin * 2) / 2, hei);
+                        int hei = imageSize.Height * (viewSize.Width - PagePresentationManager.PageCenterMargin - PagePresentationManager.PageItemMargin * 2) / 2 / imageSize.Width;
+                        return new System.Drawing.Size((viewSize.Width - PagePresentationManager.PageCenterMargin - PagePresentationManager.PageItemMargin * 2) / 2, hei);
                     }
             }
 
