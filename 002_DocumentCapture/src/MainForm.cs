@@ -27,7 +27,7 @@ namespace DocumentCapture
 		private bool isProcessingImage;
 		private bool isDirty;
 
-		FileNamingScheme defaultNameSeting;
+		FileNamingScheme defaultNameSetting;
 
 		private bool IsFormBusy
 		{
@@ -69,7 +69,7 @@ namespace DocumentCapture
 				this.LoadDeviceSettings();
 			}
 
-			InisitalizeUIStatus();
+			InitializeUIStatus();
 
 			ScreenManager.Create(this);
 		}
@@ -159,7 +159,7 @@ namespace DocumentCapture
 			this.DeleteSelectedItem();
 		}
 
-		private void InisitalizeUIStatus()
+		private void InitializeUIStatus()
 		{
 			this.SuspendLayout();
 
@@ -187,9 +187,9 @@ namespace DocumentCapture
 			{
 				AppGlobalSettings.SaveToXmlFile();
 
-				if (this.defaultNameSeting != null)
+				if (this.defaultNameSetting != null)
 				{
-					defaultNameSeting.Save(GetDefaultNameSettingPath());
+					defaultNameSetting.Save(GetDefaultNameSettingPath());
 				}
 			}
 			catch (Exception)
@@ -258,7 +258,6 @@ namespace DocumentCapture
 				targetAction = actions[0];
 			}
 
-			ActionStore as2 = this.actionDataStore;
 			IActionRunnerUI actionRunnerUI = am.CreateRunnerForm();
 			try
 			{
@@ -284,7 +283,7 @@ namespace DocumentCapture
 							{
 								// The chosen action is stored before it runs, so it becomes the
 								// preselected action next time even if running it then fails.
-								as2.Update(am.TypeId, new IAction[] { actionRunnerUI.SelectedAction });
+								this.actionDataStore.Update(am.TypeId, new IAction[] { actionRunnerUI.SelectedAction });
 								return this.DoAction(am, actionRunnerUI.SelectedAction,files.ToArray() );
 							}
 						}
@@ -307,7 +306,7 @@ namespace DocumentCapture
 			{
 				if (actionRunnerUI != null)
 				{
-					((IDisposable)actionRunnerUI).Dispose();
+					actionRunnerUI.Dispose();
 				}
 			}
 			// This is reached when the settings dialog returns OK but no action is selected, and
@@ -320,9 +319,7 @@ namespace DocumentCapture
 			List<TargetFileInfo> list = new List<TargetFileInfo>();
 			foreach (string filename in imageDatabase.GetFiles())
 			{
-				TargetFileInfo tfi = new TargetFileInfo(filename);
-
-				list.Add(tfi);
+				list.Add(new TargetFileInfo(filename));
 			}
 
 			return list;
@@ -395,7 +392,6 @@ namespace DocumentCapture
 
 		void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
 		{
-			FileLoadCompletionParam result = new FileLoadCompletionParam();
 			FileLoadParam param = (FileLoadParam)e.Argument;
 			ImageLoader loader = new ImageLoader(this.imageDatabase, this);
 
@@ -478,7 +474,7 @@ namespace DocumentCapture
 					return;
 				}
 
-				bool is1PdfFile = false;
+				bool hasPdfFile = false;
 
 				string message = Resources.String_FileLoad2_Error.Replace("\\n", Environment.NewLine);
 				string filename = String.Empty;
@@ -491,7 +487,7 @@ namespace DocumentCapture
 					{
 						break;
 					}
-					is1PdfFile |= (String.Compare(Path.GetExtension(file), ".PDF", StringComparison.OrdinalIgnoreCase) == 0);
+					hasPdfFile |= (String.Compare(Path.GetExtension(file), ".PDF", StringComparison.OrdinalIgnoreCase) == 0);
 
 					filename += Environment.NewLine + Path.GetFileName(file);
 					index++;
@@ -504,7 +500,7 @@ namespace DocumentCapture
 
                 MessageBox.Show(this, message, Resources.String_AppName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 
-                if (is1PdfFile)
+                if (hasPdfFile)
                 {
                 	ShowPdfError(completionResult);
                 }
@@ -609,8 +605,7 @@ namespace DocumentCapture
 
 		private DialogResult ConfirmBeforeClose()
 		{
-			DialogResult result = MessageBox.Show(this, Resources.Message_ExitCaution.Replace("\\n", Environment.NewLine), Resources.String_AppName, MessageBoxButtons.OKCancel, MessageBoxIcon.Question);
-			return result;
+			return MessageBox.Show(this, Resources.Message_ExitCaution.Replace("\\n", Environment.NewLine), Resources.String_AppName, MessageBoxButtons.OKCancel, MessageBoxIcon.Question);
 		}
 
 		private void DoScan()
@@ -689,20 +684,20 @@ namespace DocumentCapture
 		private void ChangeProjectManager(string device)
 		{
 			DeviceManager deviceManager = new DeviceManager();
-			DeviceInfo device2 = deviceManager.GetDeviceInfo(device);
+			DeviceInfo deviceInfo = deviceManager.GetDeviceInfo(device);
 			// A device counts as unusable both when lookup fails and when its model id is 0; the
 			// last-selected scanner is saved only after both checks pass.
-			if (device2 == null)
+			if (deviceInfo == null)
 			{
 				throw new ArgumentException("Cannot load device info", device);
 			}
-			if (device2.ModelId == 0)
+			if (deviceInfo.ModelId == 0)
 			{
 				throw new ArgumentException("Cannot load device info", device);
 			}
 
             AppGlobalSettings.Instance.LastSelectedScanner = device;
-            this.projectManager = new ProjectManager(device2);
+            this.projectManager = new ProjectManager(deviceInfo);
 
 			UpdateUIMode();
 		}
@@ -812,7 +807,7 @@ namespace DocumentCapture
 
 			// The first selected index is kept before sorting so focus returns to where the user's
 			// selection began; after deletion it may point past the end or at a different page.
-			int result = items[0];
+			int firstSelectedIndex = items[0];
 
 			Guid[] ids = new Guid[items.Count];
 			// The list is sorted before the backward loop, so ids[i] lines up with the sorted
@@ -835,7 +830,7 @@ namespace DocumentCapture
 			}
 
 			// フォーカスを再設定
-			SelectItem(result);
+			SelectItem(firstSelectedIndex);
 
 			this.thumbnailView1.Invalidate();
 			UpdateToolBar();
@@ -1001,7 +996,7 @@ namespace DocumentCapture
 		{
 			using (ScanProgressDialog progress = new ScanProgressDialog())
 			{
-				List<string> fileList = progress.StartStan(this, this.projectManager);
+				List<string> fileList = progress.StartScan(this, this.projectManager);
 				foreach (string file in fileList)
 				{
 					if (!this.IsPermissibleSize(file))
@@ -1079,8 +1074,7 @@ namespace DocumentCapture
 				param.InsertPosition = GetSelectedItems()[0];
 			}
 
-			List<int> items = new List<int>();
-			param.ReplaceItems = items;
+			param.ReplaceItems = new List<int>();
 
 			param.Files = fileList;
 
@@ -1097,7 +1091,7 @@ namespace DocumentCapture
 			LoadFromScanner(false, FileLoadOperation.Add, true);
 		}
 
-		delegate DialogResult ShowConfirmationDelegate(IWin32Window window, IImageFilterSetting setting, IImageDatabase databse, bool isSeparator);
+		delegate DialogResult ShowConfirmationDelegate(IWin32Window window, IImageFilterSetting setting, IImageDatabase database, bool isSeparator);
 
 		public DialogResult ShowConfirmation(IImageFilterSetting setting, IImageDatabase database, bool isSeparator)
 		{
@@ -1185,38 +1179,37 @@ namespace DocumentCapture
 
 		private FileNamingScheme GetDefaultScheme()
 		{
-			if (this.defaultNameSeting == null)
+			if (this.defaultNameSetting == null)
 			{
-				defaultNameSeting = new FileNamingScheme();
+				defaultNameSetting = new FileNamingScheme();
 				string filename = GetDefaultNameSettingPath();
 				try
 				{
 					if (File.Exists(filename))
 					{
-						this.defaultNameSeting.Load(filename);
+						this.defaultNameSetting.Load(filename);
 					}
 					else
 					{
-						this.defaultNameSeting.Add(new FixedStringCharacterNamingItem("img", false));
-						DateTimeCharacterNamingItem datetimeItem = this.GetDefaultDateTimeNameFormat() as DateTimeCharacterNamingItem;
-						this.defaultNameSeting.Add(datetimeItem);
+						this.defaultNameSetting.Add(new FixedStringCharacterNamingItem("img", false));
+						this.defaultNameSetting.Add(this.GetDefaultDateTimeNameFormat());
 						// A fresh scheme is fixed text, then the current date and time, then a
 						// counter that CounterCharacterNamingItem builds from 3 and 1.
-						this.defaultNameSeting.Add(new CounterCharacterNamingItem(3, 1));
+						this.defaultNameSetting.Add(new CounterCharacterNamingItem(3, 1));
 					}
 				}
 				catch
 				{
 					System.Diagnostics.Debug.WriteLine("can't create m_scanNameSetting.ini");
 
-					this.defaultNameSeting = new FileNamingScheme();
-					this.defaultNameSeting.Add(new FixedStringCharacterNamingItem("img", false));
-					this.defaultNameSeting.Add(this.GetDefaultDateTimeNameFormat());
-					this.defaultNameSeting.Add(new CounterCharacterNamingItem(3, 1));
+					this.defaultNameSetting = new FileNamingScheme();
+					this.defaultNameSetting.Add(new FixedStringCharacterNamingItem("img", false));
+					this.defaultNameSetting.Add(this.GetDefaultDateTimeNameFormat());
+					this.defaultNameSetting.Add(new CounterCharacterNamingItem(3, 1));
 				}
 			}
 
-			return this.defaultNameSeting;
+			return this.defaultNameSetting;
 		}
 
 		private void thumbnailView1_ItemSelectionChanged(object sender, EventArgs e)

@@ -19,8 +19,8 @@ namespace DocumentCapture
         /// Ids from ProjectIdStart up to but not including ProjectIdEnd are given to user-made
         /// projects.
         /// </summary>
-        private const int ProjectIdStart = 700;         // ユーザ定義プロジェクトの開始ID
-        private const int ProjectIdEnd = 800;           // ユーザ定義プロジェクトの終了ID
+        internal const int ProjectIdStart = 700;         // ユーザ定義プロジェクトの開始ID
+        internal const int ProjectIdEnd = 800;           // ユーザ定義プロジェクトの終了ID
 
         public DeviceInfo Device { get; set; }
 
@@ -127,7 +127,7 @@ namespace DocumentCapture
             LoadCustomProjects();
 
             // あらかじめ定義されたプロジェクト
-            LoadPrededinedProjects();
+            LoadPredefinedProjects();
 
             string actionDir = Path.Combine(CurrentDeviceDir, "actions");
             try
@@ -160,7 +160,7 @@ namespace DocumentCapture
             }
         }
 
-        private void LoadPrededinedProjects()
+        private void LoadPredefinedProjects()
         {
             // The null project is always added, even when the predefined folder cannot be read.
             projects.Add(ProjectInfo.CreateNullProject());

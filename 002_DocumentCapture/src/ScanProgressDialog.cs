@@ -102,7 +102,7 @@ namespace DocumentCapture
         /// <summary>
         /// スキャン
         /// </summary>
-        internal List<string> StartStan(IWin32Window window, ProjectManager projectManager)
+        internal List<string> StartScan(IWin32Window window, ProjectManager projectManager)
         {
 
             // ShowDialog blocks, so the scan is started by the timer once the dialog runs its

@@ -9,34 +9,34 @@ namespace DocumentCapture
     /// </summary>
     class ScreenManager
     {
-        static ScreenManager instannce = null;
+        static ScreenManager instance = null;
 
         /// <summary>
         /// Each call replaces the shared instance.
         /// </summary>
         public static void Create(Control control)
         {
-            instannce = new ScreenManager();
+            instance = new ScreenManager();
             using (Graphics g = control.CreateGraphics())
             {
-                instannce = new ScreenManager();
-                instannce.DpiX = g.DpiX;
-                instannce.DpiY = g.DpiY;
+                instance = new ScreenManager();
+                instance.DpiX = g.DpiX;
+                instance.DpiY = g.DpiY;
             }
         }
 
         public static void Create(Graphics g)
         {
-            instannce = new ScreenManager();
-            instannce.DpiX = g.DpiX;
-            instannce.DpiY = g.DpiY;
+            instance = new ScreenManager();
+            instance.DpiX = g.DpiX;
+            instance.DpiY = g.DpiY;
         }
 
         public static ScreenManager Instance
         {
             get
             {
-                return instannce;
+                return instance;
             }
         }
 

@@ -127,9 +127,9 @@ namespace DocumentCapture
 				{
 					if (e.Item.Text.Length > 10)
 					{
-						var sz1 = e.Graphics.MeasureString(e.Item.Text.Substring(0, 10), e.Item.Font, e.Bounds.Size, format);
-						var sz2 = e.Graphics.MeasureString(e.Item.Text, e.Item.Font, e.Bounds.Size, format);
-						if ((sz2.Height / 2) + 1 > sz1.Height)
+						var prefixSize = e.Graphics.MeasureString(e.Item.Text.Substring(0, 10), e.Item.Font, e.Bounds.Size, format);
+						var fullSize = e.Graphics.MeasureString(e.Item.Text, e.Item.Font, e.Bounds.Size, format);
+						if ((fullSize.Height / 2) + 1 > prefixSize.Height)
 						{
 							drawn = true;
 							e.Graphics.DrawString(e.Item.Text, e.Item.Font, brush, e.Bounds, format);
@@ -187,7 +187,7 @@ namespace DocumentCapture
 				// real pictures come from the database cache in DrawItem.
 				imageList = new ImageList();
 				imageList.ColorDepth = ColorDepth.Depth32Bit;
-				imageList.ImageSize = new Size(176, 176);
+				imageList.ImageSize = new Size(ThumbnailItemSize, ThumbnailItemSize);
 				if (thumbnailListView.LargeImageList != null)
 				{
 					thumbnailListView.LargeImageList.Dispose();
@@ -381,7 +381,7 @@ namespace DocumentCapture
 			{
 				try
 				{
-					DoThumbanailDragAndDrop(e);
+					DoThumbnailDragAndDrop(e);
 				}
 				catch(Exception)
 				{
@@ -389,7 +389,7 @@ namespace DocumentCapture
 			}
 		}
 
-		private void DoThumbanailDragAndDrop(DragEventArgs e)
+		private void DoThumbnailDragAndDrop(DragEventArgs e)
 		{
 			var sourceItemIndices = (int[])e.Data.GetData(typeof(int[]));
 			// Sorted ascending, so element 0 is the lowest source page, which is reselected
@@ -412,8 +412,7 @@ namespace DocumentCapture
 					{
 						return;
 					}
-					var guid = (Guid)imageDatabase.GetImageProperty(sourceItemIndices[i], "Id");
-					sourceItemGuids[i] = guid;
+					sourceItemGuids[i] = (Guid)imageDatabase.GetImageProperty(sourceItemIndices[i], "Id");
 				}
 				var firstSelectItemGuid = (Guid)imageDatabase.GetImageProperty(sourceItemIndices[0], "Id");
 				var targetItemGuid = (Guid)imageDatabase.GetImageProperty(targetItem.Index, "Id");

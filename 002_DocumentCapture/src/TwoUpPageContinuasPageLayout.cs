@@ -116,21 +116,21 @@ namespace DocumentCapture
 		public void AddPageItem(Size drawSize, bool isLastImage)
 		{
 			//見開きでは最後のページだけdrawSizeを1度しか配置できない、normalの状態で最後に追加されたページを飛ばしておく。
-			bool useFlag = false;
+			bool layOutNow = false;
 			if (addCount % 2 == 1)
 			{
-				useFlag = true;
+				layOutNow = true;
 			}
 			else
 			{
 				if (isLastImage)
 				{
-					useFlag = true;
+					layOutNow = true;
 				}
 			}
 			addCount++;
 
-			if (useFlag)
+			if (layOutNow)
 			{
 				// addCount is odd here only for a lone last image, which gets an empty left slot
 				// so that it sits on the right.

@@ -119,24 +119,24 @@ namespace DocumentCapture
 		public void AddPageItem(Size drawSize, bool isLastImage)
 		{
 			//見開きでは最後のページだけdrawSizeを1度しか配置できない、normalの状態で最後に追加されたページを飛ばしておく。
-			bool useFlag = false;
+			bool layOutNow = false;
 			// Items are placed in pairs. Even-numbered items (the 1st, 3rd, and so on) are only
 			// remembered, and a pair is laid out when its odd-numbered partner arrives. The
 			// exception is a last image with no partner, which is laid out on its own.
 			if (addCount % 2 == 1)
 			{
-				useFlag = true;
+				layOutNow = true;
 			}
 			else
 			{
 				if (isLastImage)
 				{
-					useFlag = true;
+					layOutNow = true;
 				}
 			}
 			addCount++;
 
-			if (useFlag)
+			if (layOutNow)
 			{
 				if (addCount % 2 == 1)
 				{

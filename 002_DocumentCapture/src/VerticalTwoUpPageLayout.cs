@@ -164,7 +164,6 @@ namespace DocumentCapture
                 totalSize.Width = Math.Max(totalSize.Width, drawSize.Width);
                 totalSize.Height += nPageHeight;
 
-                int nCellHeight = nPageHeight;
                 int pageTop = 0;
                 if (pageRanges.Count > 0)
                 {
@@ -174,13 +173,13 @@ namespace DocumentCapture
                 // A page that fits the canvas gets a range one position wide; a taller page gets
                 // one position per pixel of overflow, e.g. a 732 page on a 600 canvas spans 133
                 // positions.
-                if (nCellHeight <= canvasInfo.CanvasSize.Height)
+                if (nPageHeight <= canvasInfo.CanvasSize.Height)
                 {
                     pageRanges.Add(new Range(pageTop, pageTop + 1));
                 }
                 else
                 {
-                    pageRanges.Add(new Range(pageTop, pageTop + (nCellHeight - canvasInfo.CanvasSize.Height) + 1));
+                    pageRanges.Add(new Range(pageTop, pageTop + (nPageHeight - canvasInfo.CanvasSize.Height) + 1));
                 }
             }
 
@@ -230,8 +229,7 @@ namespace DocumentCapture
                 {
                     int nPageOffsetX = Math.Max(HorizontalMargin, (canvasInfo.CanvasSize.Width - rc0.Width) / 2);
 
-                    int nBasePage = page * 2;
-                    Rectangle rc0_orig = itemRectangles[nBasePage];
+                    Rectangle rcFirst = itemRectangles[page * 2];
 
                     Rectangle rc1 = Rectangle.Empty;
                     // rc1 stays empty (height 0) when the page has no second image, so the
@@ -241,7 +239,7 @@ namespace DocumentCapture
                         rc1 = itemRectangles[(page * 2 + 1)];
                     }
 
-                    int nPageOffsetY = Math.Max((canvasInfo.CanvasSize.Height - rc1.Height - rc0_orig.Height) / 2, VerticalMargin);
+                    int nPageOffsetY = Math.Max((canvasInfo.CanvasSize.Height - rc1.Height - rcFirst.Height) / 2, VerticalMargin);
                     // A lone last image is pinned to the top margin rather than centred.
                     if (((page * 2) + 1) >= imageDatabase.ItemCount)
                     {
@@ -261,7 +259,7 @@ namespace DocumentCapture
                     }
                     else
                     {
-                        rc0.Offset(-rc0.Left + nPageOffsetX - nOffsetX, nPageOffsetY - rc0.Top + (rc0_orig.Height) - nOffsetY + 6);
+                        rc0.Offset(-rc0.Left + nPageOffsetX - nOffsetX, nPageOffsetY - rc0.Top + (rcFirst.Height) - nOffsetY + 6);
                     }
 
                     ImageRenderer.DrawImage(g, (Bitmap)img, rc0);
