@@ -59,8 +59,7 @@ namespace DocumentCapture
                 string defaultFolder = Path.Combine(location, "Defaults");
                 string actionPath = Path.Combine(defaultFolder, targetActionManager.TypeId.ToString() + ".xml");
 
-                IAction actionFromFile = targetActionManager.CreateAction(actionPath);
-                return actionFromFile;
+                return targetActionManager.CreateAction(actionPath);
             }
             catch
             {

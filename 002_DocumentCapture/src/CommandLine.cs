@@ -26,7 +26,7 @@ namespace DocumentCapture
         /// <returns>スキャナー名</returns>
         public static string FindDeviceName()
         {
-            string[] args = Environment.GetCommandLineArgs(); ;
+            string[] args = Environment.GetCommandLineArgs();
             // The first argument starting with "/T:" wins. The match is case-sensitive, so "/t:"
             // is ignored.
             string deviceArg = Array.Find<string>(args, delegate(string arg) { return arg.StartsWith(deviceSpecifyOption); });

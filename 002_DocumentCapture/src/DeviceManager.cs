@@ -40,7 +40,7 @@ namespace DocumentCapture
         /// サイズがポインタ・サイズが４バイトであることを確認する
         /// </summary>
         [Conditional("DEBUG")]
-        private static void DebugConfirmPoitnerSize()
+        private static void DebugConfirmPointerSize()
         {
             if (IntPtr.Size != 4)
             {
@@ -74,7 +74,6 @@ namespace DocumentCapture
             // ユーザーが操作できる専用ディレクトリが
             // 存在しないとファイル作成に失敗してしまう。
 
-            int startTime = Environment.TickCount;
             int exitCode;
             string deviceRunnerPath = GetDeviceRunnerPath();
             using (Process p = new Process())
@@ -93,8 +92,6 @@ namespace DocumentCapture
                 p.WaitForExit();
                 exitCode = p.ExitCode;
             }
-            int endTime = Environment.TickCount;
-            int elapsedTime = endTime - startTime;
             return exitCode == 0;
         }
 
@@ -105,11 +102,10 @@ namespace DocumentCapture
         internal static string GetDeviceRunnerPath()
         {
             // The helper is expected in the same directory as this assembly.
-            string deviceRunnerPath = string.Concat(
+            return string.Concat(
                 Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                 Path.DirectorySeparatorChar,
-                "DeviceRunner.exe"); ;
-            return deviceRunnerPath;
+                "DeviceRunner.exe");
         }
 
         /// <summary>
@@ -118,7 +114,6 @@ namespace DocumentCapture
         [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
         private static bool GetModelInfoWithRunner(string deviceName)
         {
-            int startTime = Environment.TickCount;
             int exitCode;
             string deviceRunnerPath = GetDeviceRunnerPath();
             using (Process p = new Process())
@@ -129,8 +124,6 @@ namespace DocumentCapture
                 p.WaitForExit();
                 exitCode = p.ExitCode;
             }
-            int endTime = Environment.TickCount;
-            int elapsedTime = endTime - startTime;
 
             return exitCode == 0;
         }
@@ -304,8 +297,8 @@ namespace DocumentCapture
         {
             // Builds a new DeviceManager, which runs Initialize and rereads the device list file
             // on each call.
-            DeviceManager deviceList = new DeviceManager();
-            foreach (DriverProperty prop in deviceList.Devices)
+            DeviceManager deviceManager = new DeviceManager();
+            foreach (DriverProperty prop in deviceManager.Devices)
             {
                 if (prop.Name == deviceName)
                 {
@@ -323,10 +316,9 @@ namespace DocumentCapture
         /// <param name="deviceName">デバイス名</param>
         /// <returns>true 処理成功 : false 処理失敗。</returns>
         [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
-        private static bool EnumerateCapabiritiesWithRunner(string deviceName)
+        private static bool EnumerateCapabilitiesWithRunner(string deviceName)
         {
             // 子プロセスを実行します。
-            int startTime = Environment.TickCount;
 
             int exitCode;
             string deviceRunnerPath = GetDeviceRunnerPath();
@@ -338,8 +330,6 @@ namespace DocumentCapture
                 p.WaitForExit();
                 exitCode = p.ExitCode;
             }
-            int endTime = Environment.TickCount;
-            int elapsedTime = endTime - startTime;
 
             return exitCode == 0;
         }
@@ -362,13 +352,12 @@ namespace DocumentCapture
                 return scannerCaps[deviceName];
             }
 
-            bool bRet = EnumerateCapabiritiesWithRunner(deviceName);
-            if (!bRet)
+            if (!EnumerateCapabilitiesWithRunner(deviceName))
             {
                 // When the helper fails, this throws ArgumentException unless the capability file
                 // already holds at least two keys for the device. In that case the older file
                 // contents are used and cached.
-                HasCapability(deviceName);
+                EnsureCapability(deviceName);
             }
 
             ScannerCapability cap = new ScannerCapability(SpecialPath.ScannerCapabilityFile, deviceName);
@@ -383,7 +372,7 @@ namespace DocumentCapture
         /// </summary>
         /// <param name="deviceName">デバイス名。</param>
         /// <exception cref="System.ArgumentException">機能情報をロード出来無い。</exception>
-        private static void HasCapability(string deviceName)
+        private static void EnsureCapability(string deviceName)
         {
             IniDocument doc = new IniDocument();
             doc.Load(SpecialPath.ScannerCapabilityFile);
@@ -468,14 +457,13 @@ namespace DocumentCapture
         /// <param name="ssfPath">ssfファイルのフルパス</param>
         public static void ShowDeviceUI(IWin32Window parentWnd, string driverName, string ssfPath)
         {
-            int startTime = Environment.TickCount;
-            string twainDevicePath = GetDeviceRunnerPath();
+            string deviceRunnerPath = GetDeviceRunnerPath();
             using (Process p = new Process())
             {
                 // Reading Handle creates the parent's window handle if needed. It is passed in
                 // hex, e.g. 0x1A2 becomes /WH:1A2.
                 p.StartInfo.Arguments = "/S /DS:\"" + QuoteArgument(driverName) + "\" /F:\"" + QuoteArgument(ssfPath) + "\" /WH:" + parentWnd.Handle.ToInt32().ToString("X", CultureInfo.InvariantCulture) + "\"";
-                p.StartInfo.FileName = twainDevicePath;
+                p.StartInfo.FileName = deviceRunnerPath;
                 p.Start();
                 // Polls every 30 ms and pumps messages so the parent keeps painting. Other UI
                 // event handlers, including one that calls this again, can run during the wait.
@@ -483,10 +471,7 @@ namespace DocumentCapture
                 {
                     Application.DoEvents();
                 }
-                int exitCode = p.ExitCode;
             }
-            int endTime = Environment.TickCount;
-            int elapsedTime = endTime - startTime;
         }
 
         /// <summary>
@@ -497,22 +482,18 @@ namespace DocumentCapture
         /// <param name="ssfPath">ssfファイルのフルパス</param>
         internal static void GetCustomData(Form parentWnd, string driverName, string ssfPath)
         {
-            int startTime = Environment.TickCount;
-            string twainDevicePath = GetDeviceRunnerPath();
+            string deviceRunnerPath = GetDeviceRunnerPath();
             using (Process p = new Process())
             {
                 p.StartInfo.Arguments = "/I /DS:\"" + QuoteArgument(driverName) + "\" /F:\"" + QuoteArgument(ssfPath) + "\" /WH:" + parentWnd.Handle.ToInt32().ToString("X", CultureInfo.InvariantCulture) + "\"";
-                p.StartInfo.FileName = twainDevicePath;
+                p.StartInfo.FileName = deviceRunnerPath;
                 p.Start();
                 // Same message-pumping wait as in ShowDeviceUI, with the same re-entrancy.
                 while (!p.WaitForExit(30))
                 {
                     Application.DoEvents();
                 }
-                int exitCode = p.ExitCode;
             }
-            int endTime = Environment.TickCount;
-            int elapsedTime = endTime - startTime;
         }
 #endregion
     }

@@ -51,9 +51,8 @@ namespace DocumentCapture
 		/// </summary>
 		private static int[] ExtractsEventId(string[] words, int maxEvents)
 		{
-			Int32 count = 0;
 			List<int> list = new List<int>();
-			count = Int32.Parse(words[3].Trim('\"'), CultureInfo.InvariantCulture);
+			Int32 count = Int32.Parse(words[3].Trim('\"'), CultureInfo.InvariantCulture);
 			for (int i = 0; i < count; ++i)
 			{
 				int evt = Int32.Parse(words[4 + i].Trim('\"'), CultureInfo.InvariantCulture);
@@ -67,16 +66,15 @@ namespace DocumentCapture
 
 		private void Initialize(DeviceInfo deviceInfo)
 		{
-			DeviceInfo di = deviceInfo;
 			// For any event type not handled below, the table stays null.
-			switch (di.EventType)
+			switch (deviceInfo.EventType)
 			{
 				case ScannerEventType.Job:
-					InitilizeJobTypeEventId(di);
+					InitializeJobTypeEventId(deviceInfo);
 					break;
 				case ScannerEventType.Button:
 				case ScannerEventType.Both:
-					this.InitializeButtonTypeEventId(di);
+					this.InitializeButtonTypeEventId(deviceInfo);
 					break;
 				case ScannerEventType.FI_SLSI:
 					this.eventIdTable = new int[0];
@@ -111,10 +109,9 @@ namespace DocumentCapture
 		/// Job events are numbered consecutively after DefaultJobEventId, so EventCount 3 gives
 		/// 201, 202 and 203.
 		/// </summary>
-		private void InitilizeJobTypeEventId(DeviceInfo di)
+		private void InitializeJobTypeEventId(DeviceInfo di)
 		{
-			List<int> tempList = null;
-			tempList = new List<int>();
+			List<int> tempList = new List<int>();
 			for (int i = 1; i <= di.EventCount; i++)
 			{
 				tempList.Add(DefaultJobEventId + i);

@@ -56,15 +56,15 @@ namespace DocumentCapture
 			string projects = iniDocument.GetValueAsString(EventKey, "Project", "");
 			// Every comma-separated entry must parse as an integer; an empty or missing "Project"
 			// value splits to one empty string and int.Parse throws, so the constructor fails.
-			string[] ProjectInfos = projects.Split(new char[] { ',' });
-			foreach (string projectInfo in ProjectInfos)
+			string[] entries = projects.Split(new char[] { ',' });
+			foreach (string projectInfo in entries)
 			{
 				id.Add(int.Parse(projectInfo, CultureInfo.InvariantCulture));
 			}
 			this.projectIDs = id.ToArray();
 			projects = iniDocument.GetValueAsString(EventKey, "AcceptableProjectType", "");
-			ProjectInfos = projects.Split(new char[] { ',' });
-			foreach (string masks in ProjectInfos)
+			entries = projects.Split(new char[] { ',' });
+			foreach (string masks in entries)
 			{
 				type.Add((ProjectType)ProjectUtility.ReadHex(masks));
 			}
@@ -88,9 +88,9 @@ namespace DocumentCapture
 		/// Id 700 in the supported list stands for the whole range 700 to 799, so one entry accepts
 		/// every project id in that range.
 		/// </summary>
-		public static bool IsCutomProjectId(int nID, int target)
+		public static bool IsCustomProjectId(int supportedId, int target)
 		{
-			return ((nID == 700) && (target >= 700 && target < 800));
+			return ((supportedId == ProjectManager.ProjectIdStart) && (target >= ProjectManager.ProjectIdStart && target < ProjectManager.ProjectIdEnd));
 		}
 
 		/// <summary>
@@ -145,7 +145,7 @@ namespace DocumentCapture
 						{
 							return true;
 						}
-						return IsCutomProjectId(n, pi.Id);
+						return IsCustomProjectId(n, pi.Id);
 					}
 					return true;
 				}) >= 0)

@@ -71,7 +71,7 @@ namespace DocumentCapture
 	internal class ImageLoader
 	{
 		private readonly ImageDatabase imageDatabase;
-		private readonly IImageNameProvider displayNameProvidor;
+		private readonly IImageNameProvider displayNameProvider;
 		
 		/// <summary>
 		/// Thumbnails are cached only while the database holds fewer items than this.
@@ -80,7 +80,7 @@ namespace DocumentCapture
 
 		public ImageLoader(ImageDatabase imageDb, IImageNameProvider displayNameProvider)
 		{
-			this.displayNameProvidor = displayNameProvider;
+			this.displayNameProvider = displayNameProvider;
 			this.imageDatabase = imageDb;
 		}
 
@@ -175,7 +175,7 @@ namespace DocumentCapture
 					for (int i = index; i < this.imageDatabase.ItemCount; i++)
 					{
 						this.imageDatabase.SetImageProperty(i, "DisplayName",
-							this.displayNameProvidor.Create(Path.GetFileNameWithoutExtension(file)));
+							this.displayNameProvider.Create(Path.GetFileNameWithoutExtension(file)));
 					}
 				}
 				else
@@ -183,7 +183,7 @@ namespace DocumentCapture
 					// Temporary scans get a freshly generated name for their first page only,
 					// while chosen files name every added page after the file.
 					this.imageDatabase.SetImageProperty(index, "DisplayName",
-						this.displayNameProvidor.CreateNew(null));
+						this.displayNameProvider.CreateNew(null));
 				}
 			}
 			catch
