@@ -212,7 +212,7 @@ namespace DocumentCapture
 
 		private void DoAction(Guid typeId)
 		{
-			ActionManager am = this.actionDataStore.GetAcionManager(typeId);
+			ActionManager am = this.actionDataStore.GetActionManager(typeId);
 			if (am == null)
 			{
 				return;

@@ -115,7 +115,7 @@ namespace DocumentCapture.Tests
 
             // MainForm preselects the first stored action of the type.
             ActionStore next = CreateStore();
-            ActionProject stored = next.GetAcionManager(PrintTypeId).Actions.First();
+            ActionProject stored = next.GetActionManager(PrintTypeId).Actions.First();
             IAction preselected = next.CreateAction(PrintTypeId, stored.Uid);
             Assert.Equal(chosen.Id, preselected.Id);
             Assert.Equal(PdfPrinter, preselected.Name);

@@ -164,10 +164,10 @@ namespace DocumentCapture {
         /// Only the type with this id skips saving; the built-in open-folder manager uses a
         /// different id, so it still reports true.
         /// </summary>
-        public bool IsSaveReuired {
+        public bool IsSaveRequired {
             get {
-                Guid OpenFolderActionTypeId = new Guid("4BC1135B-AFE0-483f-8B86-1F5DA1314D55");
-                return (this.TypeId != OpenFolderActionTypeId);
+                Guid PrintActionTypeId = new Guid("4BC1135B-AFE0-483f-8B86-1F5DA1314D55");
+                return (this.TypeId != PrintActionTypeId);
             }
         }
 

@@ -19,7 +19,7 @@ namespace DocumentCapture {
             set;
         }
 
-        private const string FileExtention = ".xml";
+        private const string FileExtension = ".xml";
 
         public ActionStore(string[] factorySettingFiles) {
             InitializeActionFactory(factorySettingFiles);
@@ -54,9 +54,7 @@ namespace DocumentCapture {
         }
 
         private static void StoreActionEntry(IniDocument doc, int entryIndex, ActionProject action) {
-            Guid valueUID = action.Uid;
-
-            string sectionName = valueUID.ToString();
+            string sectionName = action.Uid.ToString();
             string typeSectionName = action.TypeId.ToString();
 
             doc.SetValueAsString(sectionName, "name", action.Name);
@@ -97,8 +95,7 @@ namespace DocumentCapture {
             int index = 0;
             foreach (ActionManager actionManager in actionManagerList.Values) {
                 // create new type section
-                Guid typeId = actionManager.TypeId;
-                string sectionName = typeId.ToString();
+                string sectionName = actionManager.TypeId.ToString();
 
                 doc.SetValueAsString("ActionTypes", "TypeId" + index.ToString("D4", CultureInfo.InvariantCulture), sectionName);
                 doc.SetValueAsString(sectionName, "Module", actionManager.ExtModule);
@@ -108,7 +105,7 @@ namespace DocumentCapture {
                 ++index;
             }
 
-            doc.Save(actionTableIniFile); ;
+            doc.Save(actionTableIniFile);
         }
 
         public void Load(string actionTableIniFile) {
@@ -152,12 +149,11 @@ namespace DocumentCapture {
                 return null;
             }
 
-            ActionProject action = new ActionProject() {
+            return new ActionProject() {
                 TypeId = new Guid(typeId),
                 Uid = new Guid(id),
                 Name = doc.GetValueAsString(id, "name", String.Empty),
             };
-            return action;
         }
 
         /// <summary>
@@ -166,7 +162,7 @@ namespace DocumentCapture {
         public Mivolix.Action.IAction CreateAction(Guid typeId, Guid actionUid) {
             if (!String.IsNullOrEmpty(Location)) {
                 if (actionManagerList.ContainsKey(typeId)) {
-                    return actionManagerList[typeId].CreateAction(Path.Combine(Location, actionUid.ToString() + FileExtention));
+                    return actionManagerList[typeId].CreateAction(Path.Combine(Location, actionUid.ToString() + FileExtension));
                 }
             } else {
                 throw new InvalidOperationException("Please initialize database location before calling this method.");
@@ -174,7 +170,7 @@ namespace DocumentCapture {
             return null;
         }
 
-        public ActionManager GetAcionManager(Guid typeId) {
+        public ActionManager GetActionManager(Guid typeId) {
             if (actionManagerList.ContainsKey(typeId)) {
                 return actionManagerList[typeId];
             }
@@ -189,7 +185,7 @@ namespace DocumentCapture {
         /// </summary>
         public void Update(Guid typeId, Mivolix.Action.IAction[] actions) {
             ActionProject[] actionList = new ActionProject[actions.Length];
-            ActionManager targetManager = GetAcionManager(typeId);
+            ActionManager targetManager = GetActionManager(typeId);
 
             DeleteActionSettings(targetManager);
 
@@ -202,7 +198,7 @@ namespace DocumentCapture {
                 actionList[index] = new ActionProject(action);
                 // An empty Location puts the files in the current directory, and the later Save()
                 // then throws.
-                string filename = Path.Combine(Location, action.Id.ToString() + FileExtention);
+                string filename = Path.Combine(Location, action.Id.ToString() + FileExtension);
                 action.Save(filename);
                 ++index;
             }
@@ -216,7 +212,7 @@ namespace DocumentCapture {
         /// </summary>
         private void DeleteActionSettings(ActionManager targetManager) {
             foreach (ActionProject action in targetManager.Actions) {
-                string filename = Path.Combine(Location, action.Uid.ToString() + FileExtention);
+                string filename = Path.Combine(Location, action.Uid.ToString() + FileExtension);
                 if (File.Exists(filename)) {
                     try {
                         File.Delete(filename);
@@ -344,9 +340,9 @@ namespace DocumentCapture {
         /// Built-in "take no action" type keyed by Guid.Empty; OrderHint -99 places it first.
         /// </summary>
         class NullActionManager : ActionManager {
-            private static readonly Guid OpenFolderActionTypeId = Guid.Empty;
+            private static readonly Guid NullActionTypeId = Guid.Empty;
             public NullActionManager()
-                : base(OpenFolderActionTypeId, DocumentCaptureCore.Properties.Resources.Label_TakeNoAction) {
+                : base(NullActionTypeId, DocumentCaptureCore.Properties.Resources.Label_TakeNoAction) {
                 OrderHint = -99;
             }
 
@@ -406,7 +402,7 @@ namespace DocumentCapture {
 
                 public Guid TypeId {
                     get {
-                        return OpenFolderActionTypeId;
+                        return NullActionTypeId;
                     }
                 }
 

@@ -20,7 +20,7 @@ namespace DocumentCapture
 		/// <summary>
 		/// <see cref="DocumentCapture.Barcode"/> "CODE39" が使用できることを示します。
 		/// </summary>
-		CODE39 = CODABAR * 2 * 2,
+		CODE39 = CODE128 * 2,
 		/// <summary>
 		/// <see cref="DocumentCapture.Barcode"/> "UPC" が使用できることを示します。
 		/// </summary>

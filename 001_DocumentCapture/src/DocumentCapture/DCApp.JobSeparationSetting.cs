@@ -164,14 +164,14 @@ namespace DocumentCapture
       items.Clear();
       for (int i = 0; i < count; i++)
       {
-        string dir = parentSection + ".JobSeparation.Item" + i.ToString(CultureInfo.InvariantCulture);
-        Guid typeId = new Guid(doc.GetValueAsString(dir, "TypeId", Guid.Empty.ToString()));
+        string itemSection = parentSection + ".JobSeparation.Item" + i.ToString(CultureInfo.InvariantCulture);
+        Guid typeId = new Guid(doc.GetValueAsString(itemSection, "TypeId", Guid.Empty.ToString()));
         if (typeId != Guid.Empty)
         {
           IImageFilterSetting item = SeparationFilterFactory.Create(typeId);
           if (item != null)
           {
-            item.Load(file, dir);
+            item.Load(file, itemSection);
             items.Add(item);
           }
         }
@@ -210,16 +210,16 @@ namespace DocumentCapture
     /// 追加画像分割設定上位セッション
     /// </summary>
     /// <param name="file">The file.</param>
-    /// <param name="parentSetction">The parent setction.</param>
+    /// <param name="parentSection">The parent section.</param>
     /// <exception cref="T:System.ArgumentException">入力ファイルがサポートするフォーマットではないときに発生する例外。</exception>
     /// <exception cref="T:System.UnauthorizedAccessException">ファイルを作成する権限がない場合に発生する例外。</exception>
     /// <exception cref="T:System.FormatException">設定ファイルの内容に指定された数値以外か、指定された範囲外の文字列で定義された値があるときに発生する例外</exception>
-    internal void Save(string file, string parentSetction)
+    internal void Save(string file, string parentSection)
     {
       IniDocument doc = new IniDocument();
       doc.Load(file);
       
-      string section = parentSetction + ".JobSeparation";  
+      string section = parentSection + ".JobSeparation";  
       doc.SetValueAsInt(section, "UseJobSeparation", UseJobSeparation ? 1 : 0);
       doc.SetValueAsInt(section, "DeleteSeparatorPage", DeleteSeparatorPage ? 1 : 0);
       doc.SetValueAsInt(section, "DeleteBacksideOfSeparator", DeleteBacksideOfSeparator ? 1 : 0);
@@ -228,10 +228,10 @@ namespace DocumentCapture
 
       for (int i = 0; i < items.Count; i++)
       {
-        string dir = parentSetction + ".JobSeparation.Item" + i.ToString(CultureInfo.InvariantCulture);
+        string itemSection = parentSection + ".JobSeparation.Item" + i.ToString(CultureInfo.InvariantCulture);
         IImageFilterSetting item = items[i];
-        item.Save(file, dir);
-        doc.SetValueAsString(dir, "TypeId", item.TypeId.ToString());
+        item.Save(file, itemSection);
+        doc.SetValueAsString(itemSection, "TypeId", item.TypeId.ToString());
       }
     }
     #endregion

@@ -326,10 +326,10 @@ namespace DocumentCapture
     /// Initializes a new instance of the <see cref="ProjectInfo"/> class.
     /// </summary>
     /// <param name="fileName">The Project File Name (***.ini)</param>
-    /// <param name="predfined">whether Project is Predefined or not</param>
-    public ProjectInfo(string fileName, bool predfined)
+    /// <param name="predefined">whether Project is Predefined or not</param>
+    public ProjectInfo(string fileName, bool predefined)
     {
-      Predefined = predfined;
+      Predefined = predefined;
       ProjectFile = fileName;
       IniDocument document = new IniDocument();
       document.Load(fileName);
@@ -368,8 +368,7 @@ namespace DocumentCapture
       DeleteFileAfterSent = (document.GetValueAsInt(LaunchKey, "DeleteFileAfterSent", 0) != 0); 
       
       LoadCaptionString(fileName);
-      var dir = Path.GetDirectoryName(fileName);
-      LoadIcon(fileName, document, dir);
+      LoadIcon(fileName, document, Path.GetDirectoryName(fileName));
     }
 
     /// <summary>
@@ -509,7 +508,7 @@ namespace DocumentCapture
     /// </summary>
     /// <param name="key">キー</param>
     /// <param name="value">値</param>
-    public void SetAttchedActionProperties(string key, Object value)
+    public void SetAttachedActionProperties(string key, Object value)
     {
       if (attachedActionProperties == null)
         attachedActionProperties = new System.Collections.Generic.Dictionary<string, Object>();

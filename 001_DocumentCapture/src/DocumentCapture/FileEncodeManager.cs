@@ -105,8 +105,8 @@ namespace DocumentCapture {
         public static void SyncFromUI(SaveSetting setting, IFileEncoderUI encoderUI) {
             for (int i = 0; i < encoderUI.Settings.Count; i++) {
                 string key = encoderUI.Settings.GetKey(i);
-                object defalutValue = encoderUI.Settings.GetValue(key);
-                setting.FileFormatSettings.SetData(setting.Format, key, defalutValue.ToString());
+                object value = encoderUI.Settings.GetValue(key);
+                setting.FileFormatSettings.SetData(setting.Format, key, value.ToString());
             }
         }
 
@@ -117,14 +117,14 @@ namespace DocumentCapture {
         public static void SyncToUI(SaveSetting setting, IFileEncoderUI encoderUI) {
             for (int i = 0; i < encoderUI.Settings.Count; i++) {
                 string key = encoderUI.Settings.GetKey(i);
-                object defalutValue = encoderUI.Settings.GetValue(key);
-                string param = setting.FileFormatSettings.GetData(setting.Format, key, defalutValue.ToString());
+                object defaultValue = encoderUI.Settings.GetValue(key);
+                string param = setting.FileFormatSettings.GetData(setting.Format, key, defaultValue.ToString());
                 try {
-                    if (defalutValue is int) {
+                    if (defaultValue is int) {
                         encoderUI.Settings.SetValue(key, int.Parse(param, CultureInfo.InvariantCulture));
-                    } else if (defalutValue is bool) {
+                    } else if (defaultValue is bool) {
                         encoderUI.Settings.SetValue(key, bool.Parse(param));
-                    } else if (defalutValue is string) {
+                    } else if (defaultValue is string) {
                         encoderUI.Settings.SetValue(key, param);
                     }
                 } catch (Exception) {
@@ -221,7 +221,7 @@ namespace DocumentCapture {
             if (oBlank != null && oBlank is bool && (bool)oBlank) {
                 //ファイル名を設定するために、ファイル名にキーワードが存在した場合は
                 //白紙除去とみなさない
-                if (FileEncodeManager.IsBlankImageFile(reader)) {
+                if (FileEncodeManager.HasNamingKeyword(reader)) {
                     return false;
                 } else {
                     return true;
@@ -231,7 +231,7 @@ namespace DocumentCapture {
             }
         }
 
-        private static bool IsBlankImageFile(IImageReader reader) {
+        private static bool HasNamingKeyword(IImageReader reader) {
             // Only keyword slot 00 is checked for file barcode and OCR text.
             if (reader.GetProperty("File.Barcode" + 0.ToString("D2", CultureInfo.InvariantCulture) + ".Text") != null
               || reader.GetProperty("File.OCR" + 0.ToString("D2", CultureInfo.InvariantCulture) + ".Text") != null
@@ -353,7 +353,7 @@ namespace DocumentCapture {
             }
         }
 
-        private static void UpdateNamingScheme(FileNameGenerator fgn, bool updateConter) {
+        private static void UpdateNamingScheme(FileNameGenerator fgn, bool updateCounter) {
             for (int i = 0; i < fgn.NamingScheme.Count; i++) {
                 INamingSchemeItem item = fgn.NamingScheme.GetItem(i);
                 if (item is BarcodeCharacterNamingItem && !item.IsDirectory) {
@@ -362,7 +362,7 @@ namespace DocumentCapture {
                 if (item is OcrCharacterNamingItem && !item.IsDirectory) {
                     ((OcrCharacterNamingItem)item).SetText(string.Empty);
                 }
-                if (updateConter && item.IsDirectory && item is FixedStringCharacterNamingItem) {
+                if (updateCounter && item.IsDirectory && item is FixedStringCharacterNamingItem) {
                     FixedStringCharacterNamingItem fi = (FixedStringCharacterNamingItem)item;
                     for (int j = 0; j < fi.Count; j++) {
                         if (fi.GetItem(j) is CounterCharacterNamingItem) {
@@ -384,8 +384,7 @@ namespace DocumentCapture {
             FileNameGenerator fgn = new FileNameGenerator();
 
             fgn.Format = setting.Format;
-            string saveFolder = setting.GetSaveFolder();
-            fgn.BaseDirectory = saveFolder;
+            fgn.BaseDirectory = setting.GetSaveFolder();
             // A scheme passed to the constructor takes priority over the one in the save setting.
             if (this.customNameScheme != null) {
                 fgn.NamingScheme = this.customNameScheme;
@@ -424,10 +423,7 @@ namespace DocumentCapture {
         }
 
         private IFileEncoder2 CreatePngEncoder() {
-            IImageWriterFactory factory = null;
-            if (factory == null) {
-                factory = PngFactoryManager.Instance.Factory;
-            }
+            IImageWriterFactory factory = PngFactoryManager.Instance.Factory;
             PngEncoder encoder = new PngEncoder(factory);
             encoder.ProgressChanged += this.encoder_ProgressChanged;
             return encoder;
@@ -652,7 +648,7 @@ namespace DocumentCapture {
                         counter.Counter = (int)Math.Pow(10, counter.NumberOfDigit) - 1;  //9999等の最大値を取る。
                     }
                     try {
-                        name = this.FineNewOverflowName(extension, name);
+                        name = this.FindNewOverflowName(extension, name);
                     } catch (Exception) {
                         return string.Empty;
                     }
@@ -692,7 +688,7 @@ namespace DocumentCapture {
                 return name;
             }
 
-            private string FineNewOverflowName(string extenstion, string name) {
+            private string FindNewOverflowName(string extension, string name) {
                 // A 4-digit counter is used that starts at 1. It is appended as "_0001" to a copy
                 // of the scheme, so the shared scheme itself is not changed.
                 CounterCharacterNamingItem outputCounter = new CounterCharacterNamingItem(4, 1);
@@ -702,7 +698,7 @@ namespace DocumentCapture {
                 outputCounterScheme.Add(outputCounter);
                 name = outputCounterScheme.ToString();
                 string path = Path.Combine(this.BaseDirectory, name);
-                string newName = path + extenstion;
+                string newName = path + extension;
                 int overflow = 0;
                 while (File.Exists(newName)) {
                     overflow++;
@@ -713,28 +709,28 @@ namespace DocumentCapture {
                     }
                     outputCounter.Counter = outputCounter.Counter + 1;
                     name = outputCounterScheme.ToString();
-                    newName = this.BaseDirectory + Path.DirectorySeparatorChar + name + extenstion;
+                    newName = this.BaseDirectory + Path.DirectorySeparatorChar + name + extension;
                 }
                 return name;
             }
 
-            private bool FindNewFileNameWithCounter(string extenstion, CounterCharacterNamingItem counter, ref string name) {
-                bool conterOverflow = false;
+            private bool FindNewFileNameWithCounter(string extension, CounterCharacterNamingItem counter, ref string name) {
+                bool counterOverflow = false;
 
-                string dirName = Path.Combine(this.BaseDirectory, name);
-                string path = Path.GetDirectoryName(dirName);
+                string filePath = Path.Combine(this.BaseDirectory, name);
+                string dir = Path.GetDirectoryName(filePath);
                 // The first file in a folder starts at StartNumber. Later files start one past the
                 // last value stored for that folder.
-                if (this.directoryCounter.ContainsKey(path)) {
-                    counter.Counter = this.directoryCounter[path];
+                if (this.directoryCounter.ContainsKey(dir)) {
+                    counter.Counter = this.directoryCounter[dir];
                     counter.Counter = counter.Counter + 1;
                 } else {
                     counter.Counter = counter.StartNumber;
                 }
                 name = this.NamingScheme.ToString();
 
-                dirName = Path.Combine(this.BaseDirectory, name);
-                string newName = dirName + extenstion;
+                filePath = Path.Combine(this.BaseDirectory, name);
+                string newName = filePath + extension;
                 int overflow = 0;
                 while (File.Exists(newName)) {
                     overflow++;
@@ -742,8 +738,8 @@ namespace DocumentCapture {
                     // value is pinned at Max. The last clashing name goes back to the caller as an
                     // overflow.
                     if (overflow >= counter.Max) {
-                        conterOverflow = true;
-                        this.directoryCounter[path] = counter.Max;
+                        counterOverflow = true;
+                        this.directoryCounter[dir] = counter.Max;
 
                         break;
                     }
@@ -752,14 +748,14 @@ namespace DocumentCapture {
                     counter.Counter = counter.Counter + 1;
 
                     name = this.NamingScheme.ToString();
-                    newName = this.BaseDirectory + Path.DirectorySeparatorChar + name + extenstion;
+                    newName = this.BaseDirectory + Path.DirectorySeparatorChar + name + extension;
                 }
 
-                if (!conterOverflow) {
-                    this.directoryCounter[path] = counter.Counter;
+                if (!counterOverflow) {
+                    this.directoryCounter[dir] = counter.Counter;
                 }
 
-                return conterOverflow;
+                return counterOverflow;
             }
 
             private void UpdateNamingScheme(int pageIndex) {

@@ -62,7 +62,7 @@ namespace DocumentCapture
             {
                 // Escaping happens before the separator is added, so separators come only from
                 // IsDirectory and never from part text.
-                string s = PathUtility.CreateEscasedFileName(item.ToString());
+                string s = PathUtility.CreateEscapedFileName(item.ToString());
 
                 if (lastItem != null && !lastItem.IsDirectory && lastItem is DateTimeCharacterNamingItem && index > 0)
                 {
@@ -248,12 +248,12 @@ namespace DocumentCapture
 
         public virtual object Clone()
         {
-            FileNamingScheme obj = new FileNamingScheme();
+            FileNamingScheme clone = new FileNamingScheme();
             foreach (INamingSchemeItem item in items)
             {
-                obj.items.Add((INamingSchemeItem)item.Clone());
+                clone.items.Add((INamingSchemeItem)item.Clone());
             }
-            return obj;
+            return clone;
         }
     }
 }

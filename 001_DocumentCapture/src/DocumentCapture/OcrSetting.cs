@@ -23,7 +23,7 @@ namespace DocumentCapture
                               | OcrTargetCharacter.Symbol;
             MaxTextLength = DefaultManager.OcrMaxLength;
 
-            Language = (OcrLanguage)OcrLanguage.LNG_1BYTE_EN;
+            Language = OcrLanguage.LNG_1BYTE_EN;
             OcrMode = OcrMode.OcrAb;
         }
 
@@ -92,7 +92,7 @@ namespace DocumentCapture
             MaxTextLength = document.GetValueAsInt(sectionName, "MaxTextLength",
                                                    DefaultManager.OcrMaxLength);
 
-            Language = (OcrLanguage)document.GetValueAsInt(sectionName, "Language", 256);
+            Language = (OcrLanguage)document.GetValueAsInt(sectionName, "Language", (int)OcrLanguage.LNG_1BYTE_EN);
             OcrMode = (OcrMode)document.GetValueAsInt(sectionName, "OcrMode", 0);
         }
 
@@ -102,7 +102,7 @@ namespace DocumentCapture
         /// </summary>
         public OcrSetting(string fileName, string rootKey)
         {
-            Language = (OcrLanguage)OcrLanguage.LNG_1BYTE_EN;
+            Language = OcrLanguage.LNG_1BYTE_EN;
             OcrMode = OcrMode.OcrAb;
             MaxTextLength = DefaultManager.OcrMaxLength;
             Load(fileName, rootKey);
@@ -171,8 +171,7 @@ namespace DocumentCapture
 
         public object Clone()
         {
-            OcrSetting obj = new OcrSetting(this);
-            return obj;
+            return new OcrSetting(this);
         }
     }
 }

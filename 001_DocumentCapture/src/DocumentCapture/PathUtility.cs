@@ -10,7 +10,7 @@ namespace DocumentCapture
         /// Replaces every invalid file-name character, path separators included, with '_'; e.g.
         /// "a/b:c" becomes "a_b_c".
         /// </summary>
-        public static string CreateEscasedFileName(string name)
+        public static string CreateEscapedFileName(string name)
         {
             char[] invalids = Path.GetInvalidFileNameChars();
             StringBuilder stringBuilder = new StringBuilder(name);
@@ -19,8 +19,7 @@ namespace DocumentCapture
                 stringBuilder.Replace(invalid, '_');
             }
 
-            name = stringBuilder.ToString();
-            return name;
+            return stringBuilder.ToString();
         }
     }
 }

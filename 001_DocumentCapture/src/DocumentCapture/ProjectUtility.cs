@@ -40,10 +40,7 @@ namespace DocumentCapture
 
         public static string CreateHexString (int value)
 		{
-        	string text = string.Empty;
-
-        	text = value.ToString ("X4", CultureInfo.InvariantCulture);
-        	return "0x" + text;
+        	return "0x" + value.ToString ("X4", CultureInfo.InvariantCulture);
 		}
 
 		public static string GetTempFileName (string extension)
@@ -166,11 +163,11 @@ namespace DocumentCapture
             return string.Empty;
         }
 
-        public static void ReplaceIfLarge (ref SizeF sz1, SizeF sz2)
+        public static void ReplaceIfLarge (ref SizeF largest, SizeF candidate)
         {
-            if (sz1.Width <= sz2.Width && sz1.Height <= sz2.Height)
+            if (largest.Width <= candidate.Width && largest.Height <= candidate.Height)
             {
-                sz1 = sz2;
+                largest = candidate;
             }
         }
 
@@ -180,10 +177,9 @@ namespace DocumentCapture
                     szArea.Height  + Epsilon >= paperArea.Height);
         }
 
-        public static string GetPhotoScanSaveFormatRegsitryKey (DeviceInfo di)
+        public static string GetPhotoScanSaveFormatRegistryKey (DeviceInfo di)
         {
-            string keyName = "Software\\Mivolix\\Copy Utility\\Model" + di.ModelId.ToString ("X4", CultureInfo.InvariantCulture);
-            return keyName;
+            return "Software\\Mivolix\\Copy Utility\\Model" + di.ModelId.ToString ("X4", CultureInfo.InvariantCulture);
         }
 
         public static string GetLongPath (string path)
@@ -269,7 +265,7 @@ namespace DocumentCapture
             return fileName;
         }
 
-        private static string ReplacePathWithEnvironmentVariable(string path, Environment.SpecialFolder specialFolder, string environmentaValiable)
+        private static string ReplacePathWithEnvironmentVariable(string path, Environment.SpecialFolder specialFolder, string environmentVariable)
         {
             if (string.IsNullOrEmpty(path))
             {
@@ -284,7 +280,7 @@ namespace DocumentCapture
 
             if (path.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
             {
-                path = path.Replace(basePath, environmentaValiable);
+                path = path.Replace(basePath, environmentVariable);
             }
 
             return path;
@@ -347,17 +343,17 @@ namespace DocumentCapture
         [SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.UnmanagedCode)]
         public static void SaveAsPng(Image img, string fileName)
         {
-            bool flag = false;
+            bool saved = false;
             try
             {
                 img.Save(fileName, ImageFormat.Png);
-                flag = true;
+                saved = true;
             }
             catch (Exception)
             {
             }
 
-            if (!flag)
+            if (!saved)
             {
                 if (img.PixelFormat == PixelFormat.Format24bppRgb)
                 {

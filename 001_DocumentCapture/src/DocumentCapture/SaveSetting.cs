@@ -111,7 +111,7 @@ namespace DocumentCapture
             IniDocument ini = new IniDocument ();
             ini.Load(fileName);
 
-            Format              = (SaveFormat)ini.GetValueAsInt(SaveKey, "FileFormat", 0);
+            Format              = (SaveFormat)ini.GetValueAsInt(SaveKey, "FileFormat", (int)SaveFormat.JPEG);
             TargetFolderIndex   = (TargetFolderIndex)ini.GetValueAsInt(SaveKey, "TargetFolderIndex", (int)TargetFolderIndex.Personal);
             TargetFolder        = ini.GetValueAsString(SaveKey, "TargetFolder", String.Empty);
             
@@ -132,10 +132,9 @@ namespace DocumentCapture
             IniDocument ini = new IniDocument ();
             ini.Load(fileName);
 
-            string section = sectionName;
-            Format              = (SaveFormat)ini.GetValueAsInt(section, "FileFormat", 0);
-            TargetFolderIndex   = (TargetFolderIndex)ini.GetValueAsInt(section, "TargetFolderIndex", (int)TargetFolderIndex.Personal);
-            TargetFolder        = ini.GetValueAsString(section, "TargetFolder", String.Empty);
+            Format              = (SaveFormat)ini.GetValueAsInt(sectionName, "FileFormat", (int)SaveFormat.JPEG);
+            TargetFolderIndex   = (TargetFolderIndex)ini.GetValueAsInt(sectionName, "TargetFolderIndex", (int)TargetFolderIndex.Personal);
+            TargetFolder        = ini.GetValueAsString(sectionName, "TargetFolder", String.Empty);
             
             FileNamingScheme = new FileNamingScheme();
             FileNamingScheme.Load(fileName, sectionName);
@@ -441,8 +440,7 @@ namespace DocumentCapture
                     {
                         using (StreamReader reader = new StreamReader(cryptostreamDecr, Encoding.UTF8))
                         {
-                            String line = reader.ReadToEnd();
-                            return line;
+                            return reader.ReadToEnd();
                         }
                     }
                 }

@@ -188,7 +188,7 @@ namespace DocumentCapture
 
         /// <summary>
         /// Stitching ignores the scan area and offers only A3, B4 and Tabloid; every other source
-        /// filters the whole PaperSize list through CreatePaperSizeList.
+        /// filters the whole PaperSize list through AddPaperSizeIfAvailable.
         /// </summary>
         public PaperSize[] GetAvailablePaperSize(DocumentSource source)
         {
@@ -206,7 +206,7 @@ namespace DocumentCapture
                 }
                 else
                 {
-                    availableArea = this.CreatePaperSizeList(source, availableArea, resultList, p);
+                    availableArea = this.AddPaperSizeIfAvailable(source, availableArea, resultList, p);
                 }
             }
             return resultList.ToArray();
@@ -216,7 +216,7 @@ namespace DocumentCapture
         /// Adds ps to psAvail when it fits this source and returns szAvailableArea unchanged;
         /// MaxSize is never added.
         /// </summary>
-        private SizeF CreatePaperSizeList(DocumentSource source, SizeF szAvailableArea, List<PaperSize> psAvail, PaperSize ps)
+        private SizeF AddPaperSizeIfAvailable(DocumentSource source, SizeF szAvailableArea, List<PaperSize> psAvail, PaperSize ps)
         {
             if (PaperSize.MaxSize != ps)
             {

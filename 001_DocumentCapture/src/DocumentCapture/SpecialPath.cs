@@ -89,9 +89,8 @@ namespace DocumentCapture
                 // created.
                 if (String.IsNullOrEmpty(programCommonDir))
                 {
-                    string commonDir = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)
+                    programCommonDir = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)
                         + Path.DirectorySeparatorChar + "Mivolix Software" + Path.DirectorySeparatorChar + "Common";
-                    programCommonDir = commonDir;
                 }
                 return programCommonDir;
             }
@@ -261,7 +260,7 @@ namespace DocumentCapture
         /// </summary>
         /// <param name="format"></param>
         /// <returns></returns>
-        public static string GetSavetFormatModulePath(SaveFormat format)
+        public static string GetSaveFormatModulePath(SaveFormat format)
         {
             string filename;
             // BMP and PNG return an empty string, meaning no plug-in file; unknown formats fall

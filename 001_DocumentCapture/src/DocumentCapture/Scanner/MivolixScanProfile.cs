@@ -294,8 +294,8 @@ namespace DocumentCapture.Scanner
             if (iniDocument.GetValueAsInt(ScanSettingsKey, "SizePresetIndex", newValue) != newValue)
             {
                 // INI設定が、今の設定値と異なっている場合は、用紙サイズ情報を更新する
-                int prefferedUnit = GetPreferedUnit((MivolixScanPaperSize)newValue);
-                iniDocument.SetValueAsInt(ScanSettingsKey, "SizeUnit", prefferedUnit);
+                int preferredUnit = GetPreferredUnit((MivolixScanPaperSize)newValue);
+                iniDocument.SetValueAsInt(ScanSettingsKey, "SizeUnit", preferredUnit);
                 // 用紙サイズの情報を設定
                 int w = GetMivolixScanPageWidth((MivolixScanPaperSize)(newValue));
                 int h = GetMivolixScanPageHeight((MivolixScanPaperSize)(newValue));
@@ -339,9 +339,9 @@ namespace DocumentCapture.Scanner
         /// <returns>紙のサイズ</returns>
         public static int GetMivolixScanPageHeight(MivolixScanPaperSize mivolixScanPaperSize)
         {
-            // Values are hundredths of the unit from GetPreferedUnit. For example, A4 height 29700
+            // Values are hundredths of the unit from GetPreferredUnit. For example, A4 height 29700
             // means 297 mm, and Letter height 1100 means 11 in.
-            switch ((MivolixScanPaperSize)mivolixScanPaperSize)
+            switch (mivolixScanPaperSize)
             {
                 case MivolixScanPaperSize.A3:
                     return 42000;
@@ -379,7 +379,7 @@ namespace DocumentCapture.Scanner
         {
             // Width counterpart of GetMivolixScanPageHeight, using the same hundredths-of-a-unit
             // rule. For example, A5 width 14800 means 148 mm.
-            switch ((MivolixScanPaperSize)mivolixScanPaperSize)
+            switch (mivolixScanPaperSize)
             {
                 case MivolixScanPaperSize.A3:
                     return 29700;
@@ -413,11 +413,11 @@ namespace DocumentCapture.Scanner
         /// <returns>Epsonドライバの値</returns>
         /// <remarks>
         /// mmとインチ単位は用紙サイズによって切り替わる</remarks>
-        public static int GetPreferedUnit(MivolixScanPaperSize mivolixScanPaperSize)
+        public static int GetPreferredUnit(MivolixScanPaperSize mivolixScanPaperSize)
         {
             // Only the three inch-based sizes return 1. Everything else, including sizes with no
             // page dimensions, is treated as millimetres.
-            switch ((MivolixScanPaperSize)mivolixScanPaperSize)
+            switch (mivolixScanPaperSize)
             {
                 case MivolixScanPaperSize.Ledger:
                 case MivolixScanPaperSize.Legal:
