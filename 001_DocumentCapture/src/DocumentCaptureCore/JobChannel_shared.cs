@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Security.Permissions;
-using System.Runtime.Remoting; //追加
-using System.Runtime.Remoting.Activation; //追加
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Activation;
 using System.Runtime.Remoting.Lifetime;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;

@@ -854,15 +854,14 @@ namespace DocumentCaptureCore
             ActionStore actionStore = new ActionStore(Directory.GetFiles(DocumentCapture.SpecialPath.ActionExtensionsDir, "*.adi"));
             actionStore.Location = actionDir;
 
-            ActionProject action = actionProject;
-            if (action != null)
+            if (actionProject != null)
             {
                 if (actionProgressChanged != null)
                 {
                     actionProgressChanged.Invoke(null, new ProgressChangedEventArgs(0, null));
                 }
 
-                IAction act = actionStore.CreateAction(action.TypeId, action.Uid);
+                IAction act = actionStore.CreateAction(actionProject.TypeId, actionProject.Uid);
                 if (act == null)
                 {
                     // Application hung up frequently while testing.

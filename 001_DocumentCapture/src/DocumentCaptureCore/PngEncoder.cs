@@ -37,40 +37,11 @@ namespace DocumentCaptureCore
             cancelRequested = true;
         }
 
-        private ProgressChangedEventHandler _progressChanged;
-
         /// <summary>
         /// An event which is invoked when progress of the encoding process.
         /// The EventArgs is the file name of just now encoded.
         /// </summary>
-        public event ProgressChangedEventHandler ProgressChanged
-        {
-            add
-            {
-                ProgressChangedEventHandler handler = _progressChanged;
-                ProgressChangedEventHandler curHandler;
-
-                do
-                {
-                    curHandler = handler;
-                    ProgressChangedEventHandler wantedHandler = (ProgressChangedEventHandler)System.Delegate.Combine(curHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref _progressChanged, wantedHandler, curHandler);
-                } while (handler != curHandler);
-            }
-
-            remove
-            {
-                ProgressChangedEventHandler handler = _progressChanged;
-                while (true)
-                {
-                    ProgressChangedEventHandler curHandler = handler;
-                    ProgressChangedEventHandler wantedHandler = (ProgressChangedEventHandler)System.Delegate.Remove(curHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref _progressChanged, wantedHandler, curHandler);
-                    if (handler == curHandler)
-                        break;
-                }
-            }
-        }
+        public event ProgressChangedEventHandler ProgressChanged;
 
         /// <summary>
         ///  Saves added image(s) as specified settings.
@@ -116,7 +87,7 @@ namespace DocumentCaptureCore
                         }
                     }
 
-                    ProgressChangedEventHandler progressChanged = _progressChanged;
+                    ProgressChangedEventHandler progressChanged = ProgressChanged;
                     if (progressChanged != null)
                     {
                         // Progress is reported after each file as the percent done with it: 25,

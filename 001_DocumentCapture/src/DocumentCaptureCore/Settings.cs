@@ -296,8 +296,7 @@ namespace DocumentCaptureCore {
                 using (FileStream fs = new FileStream(settingPath, FileMode.Open, FileAccess.Read))
                 using (XmlReader xmlReader = XmlReader.Create(fs, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null })) {
                     XmlSerializer ser = new XmlSerializer(typeof(AppGlobalSettings));
-                    object obj = ser.Deserialize(xmlReader);
-                    AppGlobalSettings.Instance = (AppGlobalSettings)obj;
+                    AppGlobalSettings.Instance = (AppGlobalSettings)ser.Deserialize(xmlReader);
                 }
             } catch (IOException) {
                 // File not found may not be error case.
