@@ -60,10 +60,10 @@ namespace Mivolix.Action
             reader.ReadEndElement();
         }
 
-        public static byte[] ReadElementContentsAsBaseEncodedBinary(XmlReader reader, int byteCount)
+        public static byte[] ReadElementContentsAsBase64Binary(XmlReader reader, int byteCount)
         {
-            string hexString = reader.ReadElementContentAsString();
-            byte[] dataBytes = Convert.FromBase64String(hexString);
+            string base64String = reader.ReadElementContentAsString();
+            byte[] dataBytes = Convert.FromBase64String(base64String);
             // A length differing from the expected byteCount is rejected.
             if (byteCount != dataBytes.Length)
                 throw new InvalidOperationException();
@@ -71,11 +71,11 @@ namespace Mivolix.Action
             return dataBytes;
         }
 
-        public static void WriteElementContentsAsBaseEncodedBinary(XmlWriter writer, string name, byte[] data)
+        public static void WriteElementContentsAsBase64Binary(XmlWriter writer, string name, byte[] data)
         {
             writer.WriteStartElement(name);
             // Invariant culture keeps the count free of locale formatting.
-            writer.WriteAttributeString("bytecount", data.Length.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("bytecount", data.Length.ToString(CultureInfo.InvariantCulture));
             writer.WriteBase64(data, 0, data.Length);
             writer.WriteEndElement();
         }

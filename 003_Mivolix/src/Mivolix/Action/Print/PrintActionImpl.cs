@@ -103,8 +103,6 @@ namespace Mivolix.Action.Print
                 if ((this.printedIndex >= 0) && (this.printedIndex < this.renderFiles.Count) &&
                      File.Exists(renderFiles[this.printedIndex].FileName))
                 {
-                    Path.GetFileName(this.renderFiles[this.printedIndex].FileName);
-
                     using (Bitmap bmp = this.renderFiles[this.printedIndex].GetImage())
                     {
                         RenderImage(e.Graphics, bmp);
@@ -314,8 +312,7 @@ namespace Mivolix.Action.Print
                         propPrtName.SetValue(ins, this.Name, null);
 
                         int result = (int)methodSD.Invoke(ins, null);
-                        // 1 is the value of DialogResult.OK.
-                        if (result == 1)
+                        if (result == (int)System.Windows.Forms.DialogResult.OK)
                         {
                             // OKボタンでアクションを継続
                             this.Copies = (int)propCopies.GetValue(ins, null);
@@ -382,29 +379,29 @@ namespace Mivolix.Action.Print
                 if (this.DeviceRawData != null && this.DeviceRawData.Length > 0)
                 {
                     // プリンタドライバーの印刷設定(デフォルト値 or 保存された値)を取得
-                    IntPtr deviceRawData = System.Runtime.InteropServices.Marshal.AllocHGlobal(this.DeviceRawData.Length);
+                    IntPtr hDevMode = System.Runtime.InteropServices.Marshal.AllocHGlobal(this.DeviceRawData.Length);
 
                     // The saved driver settings are written into a global memory block because
                     // SetHdevmode takes an HGLOBAL handle. The block is freed right after that
                     // call, so SetHdevmode must have taken what it needs from the block before
                     // this method frees it.
-                    if (deviceRawData != IntPtr.Zero)
+                    if (hDevMode != IntPtr.Zero)
                     {
                         // Mono has no kernel32 GlobalLock and no SetHdevmode; there the printer's
                         // defaults are used instead of the saved settings.
                         try
                         {
                             // ハンドルをロック
-                            IntPtr ptr = UnsafeNativeMethods.GlobalLock(deviceRawData);
+                            IntPtr ptr = UnsafeNativeMethods.GlobalLock(hDevMode);
 
                             // 保存された値をポインタに格納
                             System.Runtime.InteropServices.Marshal.Copy(this.DeviceRawData, 0, ptr, this.DeviceRawData.Length);
 
                             // ハンドルをロック解除
-                            UnsafeNativeMethods.GlobalUnlock(deviceRawData);
+                            UnsafeNativeMethods.GlobalUnlock(hDevMode);
 
                             // 格納された値をモデルにセット
-                            printDocument.PrinterSettings.SetHdevmode(deviceRawData);
+                            printDocument.PrinterSettings.SetHdevmode(hDevMode);
                         }
                         catch (DllNotFoundException)
                         {
@@ -418,7 +415,7 @@ namespace Mivolix.Action.Print
                         finally
                         {
                             // ハンドルを解放
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(deviceRawData);
+                            System.Runtime.InteropServices.Marshal.FreeHGlobal(hDevMode);
                         }
                     }
                 }
@@ -655,7 +652,7 @@ namespace Mivolix.Action.Print
             // Rotation is needed exactly when the image orientation differs from the paper
             // orientation. A square image counts as portrait.
             bool isImageLandscape = bmp.Width > bmp.Height;             // 用紙が縦長：false、横長：true
-            if (isImageLandscape == this.IsPaperHolizontallyLong(pd))      // 用紙と出力画像が同方向
+            if (isImageLandscape == this.IsPaperHorizontallyLong(pd))      // 用紙と出力画像が同方向
             {
                 return false;
             }
@@ -668,7 +665,7 @@ namespace Mivolix.Action.Print
         /// </summary>
         /// <param name="pd">出力モデル</param>
         /// <returns>カレントページの横幅が、高さ以上に大きいか。あるいは、印刷向きが縦であると真</returns>
-        private bool IsPaperHolizontallyLong(PrintDocument pd)
+        private bool IsPaperHorizontallyLong(PrintDocument pd)
         {
             // デフォルト用紙サイズ
             float paperW = pd.DefaultPageSettings.PaperSize.Width;
@@ -1204,9 +1201,9 @@ namespace Mivolix.Action.Print
         /// <param name="reader">Xml reader</param>
         public void ReadXml(XmlReader reader)
         {
-            Dictionary<string, XmlElementFoundEventHandler> h = new Dictionary<string, XmlElementFoundEventHandler>();
+            Dictionary<string, XmlElementFoundEventHandler> handlers = new Dictionary<string, XmlElementFoundEventHandler>();
 
-            h.Add("Version", () =>
+            handlers.Add("Version", () =>
             {
                 reader.ReadStartElement();
                 // The version is parsed only so that a malformed value throws. The parsed value is
@@ -1214,33 +1211,33 @@ namespace Mivolix.Action.Print
                 new Version(reader.ReadString());
                 SerializationUtility.SkipElement(reader);
             });
-            h.Add("Name", () =>
+            handlers.Add("Name", () =>
             {
                 Name = reader.ReadElementContentAsString();
             });
-            h.Add("Id", () =>
+            handlers.Add("Id", () =>
             {
                 this.Id = new Guid(reader.ReadElementContentAsString());
             });
-            h.Add("Copies", () =>
+            handlers.Add("Copies", () =>
             {
                 this.Copies = reader.ReadElementContentAsInt();
             });
-            h.Add("DeviceRawData", () =>
+            handlers.Add("DeviceRawData", () =>
             {
                 // The bytecount attribute is required, because int.Parse throws on null.
                 int len = int.Parse(reader.GetAttribute("bytecount"), CultureInfo.InvariantCulture);
-                this.DeviceRawData = SerializationUtility.ReadElementContentsAsBaseEncodedBinary(reader, len);
+                this.DeviceRawData = SerializationUtility.ReadElementContentsAsBase64Binary(reader, len);
             });
-            h.Add("ShowConfirmationScreen", () =>
+            handlers.Add("ShowConfirmationScreen", () =>
             {
                 this.ShowConfirmationScreen = reader.ReadElementContentAsBoolean();
             });
-            h.Add("FitToPage", () =>
+            handlers.Add("FitToPage", () =>
             {
                 this.FitToPageCheck = reader.ReadElementContentAsBoolean();
             });
-            SerializationUtility.ParseTree(reader, h, "PrintAction");
+            SerializationUtility.ParseTree(reader, handlers, "PrintAction");
         }
 
         /// <summary>
@@ -1266,7 +1263,7 @@ namespace Mivolix.Action.Print
                 this.DeviceRawData = new byte[0];
             }
 
-            SerializationUtility.WriteElementContentsAsBaseEncodedBinary(writer, "DeviceRawData", this.DeviceRawData);
+            SerializationUtility.WriteElementContentsAsBase64Binary(writer, "DeviceRawData", this.DeviceRawData);
             SerializationUtility.WriteBooleanElement(writer, "ShowConfirmationScreen", this.ShowConfirmationScreen);
             SerializationUtility.WriteBooleanElement(writer, "FitToPage", this.FitToPageCheck);
         }
