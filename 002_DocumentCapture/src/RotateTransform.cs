@@ -130,10 +130,8 @@ namespace DocumentCapture
 			int w = bmp.Width;
 			int h = bmp.Height;
 			PixelFormat fmt = bmp.PixelFormat;
-			float xRes = 0;
-			float yRes = 0;
-			xRes = bmp.HorizontalResolution;
-			yRes = bmp.VerticalResolution;
+			float xRes = bmp.HorizontalResolution;
+			float yRes = bmp.VerticalResolution;
 
 			switch (fmt)
 			{
@@ -164,13 +162,12 @@ namespace DocumentCapture
 		private Image Rotate(WriteFileDelegate delegateWriteFunc, Bitmap bmp, int width, int height,
 							 PixelFormat format, float xRes, float yRes, byte[] buf)
 		{
-			string stemp = String.Empty;
-			stemp = Path.GetTempFileName();
+			string tempFile = Path.GetTempFileName();
             
             Bitmap rotatedImage = null;
 			try
 			{
-				using (FileStream fs = new FileStream(stemp, FileMode.Create, FileAccess.ReadWrite))
+				using (FileStream fs = new FileStream(tempFile, FileMode.Create, FileAccess.ReadWrite))
 				{
 					delegateWriteFunc(bmp, fs, buf);
 
@@ -185,10 +182,9 @@ namespace DocumentCapture
 			finally
 			{
 				// Delete temp file, also when writing it failed
-				if (File.Exists(stemp))
+				if (File.Exists(tempFile))
 				{
-					File.Delete(stemp);
-					stemp = String.Empty;
+					File.Delete(tempFile);
 				}
 			}
             if (rotatedImage != null)
